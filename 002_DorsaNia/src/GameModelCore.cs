@@ -1,0 +1,11 @@
+namespace DorsaNia
+{
+    public enum AILevel
+    {
+        Practice = 0,
+        Easy,
+        Normal,
+        Hard,
+        Lunatic,
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Xml;
+
+using umw;
+
+namespace DorsaNia
+{
+    class Utl
+    {
+        /// <summary>
+        /// XmlDocumentのパースに失敗した場合、 path を例外メッセージに含める。
+        /// </summary>
+        public static XmlDocument CreateXmlDocument(string path, bool checkExists = false)
+        {
+            try
+            {
+                if (checkExists && !FileManager.Exists(path)) return null;
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FileManager.OpenRead(path));
+                return doc;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.ToString() + " path = " + path);
+            }
+        }
+    }
+}
