@@ -349,7 +349,7 @@ namespace DorsaNia
 
                 // マウスを拘束する
                 {
-                    if (umw.Core.IsWindowActive && umw.Core.IsWindowMoving == false)
+                    if (umw.Core.IsWindowActive && umw.Core.IsWindowMoving == false && Environment.OSVersion.Platform == PlatformID.Win32NT)
                     {
                         var rect = new Win32Rect();
                         GetWindowRect(umw.Core.WindowHandle, out rect);
