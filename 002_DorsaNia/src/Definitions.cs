@@ -68,7 +68,8 @@ namespace DorsaNia
         {
             Offline,
             Online,
-            OnlineAutoMaching
+            OnlineAutoMaching,
+            OnlineLounge
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Threading;
 using umw;
-using umw.Network.MultiPlayer;
+using brisarex.Network.MultiPlayer;
 
 
 namespace DorsaNia.Scene
@@ -12,6 +12,15 @@ namespace DorsaNia.Scene
         public GameSelectOnline()
         {
             P2P.Client.OnRemoveClient += OnRemoveClient;
+        }
+
+        /// <summary>
+        /// ロビー(OnlineLounge)で立てた部屋
+        /// </summary>
+        public GameSelectOnline(string roomName, int port, bool hasPassword)
+            : this()
+        {
+            NetMatchingClient.Match.Instance.wait_port = port;
         }
 
         public override void OnUpdating()

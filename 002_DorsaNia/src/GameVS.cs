@@ -64,7 +64,7 @@ namespace DorsaNia.Scene
             //名前リスト
             for (int i = 0; i < init_data.UsersData.Length; i++)
             {
-                init_data.UsersData[i] = new User.InitializeData();
+                init_data.UsersData[i] = new Game.User.InitializeData();
                 if (i < ParamaterForInitializeGame.PlayerNameList.Count)
                 {
                     init_data.UsersData[i].PlayerName = ParamaterForInitializeGame.PlayerNameList[i];
@@ -78,7 +78,7 @@ namespace DorsaNia.Scene
                 {
                     if (GameSelectModel.PlayerIsHuman[i])
                     {
-                        init_data.UsersData[i].Type = User.UserType.HumanRemote;
+                        init_data.UsersData[i].Type = Game.User.UserType.HumanRemote;
                     }
                 }
             }
@@ -88,10 +88,10 @@ namespace DorsaNia.Scene
                 {
                     if (GameSelectModel.PlayerIsHuman[i])
                     {
-                        init_data.UsersData[i].Type = User.UserType.HumanRemote;
+                        init_data.UsersData[i].Type = Game.User.UserType.HumanRemote;
                     }
                 }
-                init_data.UsersData[PlayerNumber].Type = User.UserType.Human;
+                init_data.UsersData[PlayerNumber].Type = Game.User.UserType.Human;
             }
             // プレイヤー
             game = CreateScnVS(init_data, PlayerNumber);
@@ -159,7 +159,7 @@ namespace DorsaNia.Scene
                     EscapeGame();
                     return;
                 }
-                else if (Mouse.LeftState == MouseState.FirstPressed && !User.UserBase.IsSafeMiniMapClick(Mouse.Position.X, Mouse.Position.Y) && game.TimeAfterGameOver > 60)
+                else if (Mouse.LeftState == MouseState.FirstPressed && !Game.User.UserBase.IsSafeMiniMapClick(Mouse.Position.X, Mouse.Position.Y) && game.TimeAfterGameOver > 60)
                 {
                     EscapeGame();
                     return;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using DorsaNia.Game;
 using umw;
-using umw.Network.MultiPlayer;
+using Client = brisarex.Network.MultiPlayer.Client;
 
 namespace DorsaNia.Scene
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using umi3d;
-using ScnGame;
+using static DorsaNia.Game.ScnGame;
 using umw;
 using Collision2D;
-using MomoEvent;
 
 namespace DorsaNia.Game.Main
 {
@@ -956,7 +954,7 @@ namespace DorsaNia.Game.Main
                     else if( u.Targetr != null && u.stoptime > 60 )
                     {
                         // 125セック以上か木だったら
-                        if( u.stoptime > 125 || u.Targetr.Kind.type == ResourceType.Wood )
+                        if( u.stoptime > 125 || u.Targetr.Kind.type == 0 )
                         {
                             // 他のリソース探し
                             Resource nearestResource = null;

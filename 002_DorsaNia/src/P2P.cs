@@ -15,8 +15,8 @@ namespace DorsaNia.Scene
 
         public static TaskState State { get; private set; }
 
-        public static umw.Network.MultiPlayer.Server Server { get; private set; }
-        public static umw.Network.MultiPlayer.Client Client { get; private set; }
+        public static brisarex.Network.MultiPlayer.Server Server { get; private set; }
+        public static brisarex.Network.MultiPlayer.Client Client { get; private set; }
         public static bool IsServer { get; private set; }
         public static bool IsSafeDisconnect { get; private set; }
         public static int ClientCount { get; private set; }
@@ -38,7 +38,7 @@ namespace DorsaNia.Scene
         public static bool IsDisconnect()
         {
             if (Client == null) return true;
-            return Client.State == umw.Network.MultiPlayer.ClientState.Disconnect;
+            return Client.State == brisarex.Network.MultiPlayer.ClientState.Disconnect;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace DorsaNia.Scene
         public static bool IsConnecting()
         {
             if (Client == null) return false;
-            return Client.State == umw.Network.MultiPlayer.ClientState.Connecting;
+            return Client.State == brisarex.Network.MultiPlayer.ClientState.Connecting;
         }
 
         /// <summary>
@@ -56,10 +56,15 @@ namespace DorsaNia.Scene
         public static bool IsConnected()
         {
             if (Client == null) return false;
-            return Client.State == umw.Network.MultiPlayer.ClientState.Connected;
+            return Client.State == brisarex.Network.MultiPlayer.ClientState.Connected;
         }
 
         public static bool ConnectAsServer(int port, int max_connect, int delay, int game_type = 0)
+        {
+            return ConnectAsServer(port, max_connect, delay, string.Empty, game_type);
+        }
+
+        public static bool ConnectAsServer(int port, int max_connect, int delay, string password, int game_type = 0)
         {
             if (Server != null) throw new Exception("サーバーの多重起動です。");
 
@@ -78,10 +83,11 @@ namespace DorsaNia.Scene
             serverTimeCount = 0;
             removingClient.Clear();
 
-            Server = new umw.Network.MultiPlayer.Server(port, max_connect, delay);
+            Server = new brisarex.Network.MultiPlayer.Server(port, max_connect, delay);
             Server.ClientTimeout = 4000;
             Server.GetInitializeBuffer = GetInitializeBuffer;
             Server.VersionID = Version.VersionID;
+            Server.Password = password;
             if (!Server.Start())
             {
                 Server = null;
@@ -97,17 +103,23 @@ namespace DorsaNia.Scene
 
             ServerThread.Start();
 
-            Client = new umw.Network.MultiPlayer.Client("127.0.0.1", port);
+            Client = new brisarex.Network.MultiPlayer.Client("127.0.0.1", port);
             Client.SetInitializeBuffer = SetInitializeBuffer;
             Client.OnConnect = OnConnect;
             Client.OnDisconnect = OnDisconnect;
             Client.VersionID = Version.VersionID;
+            Client.Password = password;
             m_sent_personal_data = false;
             m_sent_acc_info_data = false;
             return Client.Start();
         }
 
         public static bool ConnectAsClient(string dns_or_address, int port, int game_type = 0)
+        {
+            return ConnectAsClient(dns_or_address, port, string.Empty, game_type);
+        }
+
+        public static bool ConnectAsClient(string dns_or_address, int port, string password, int game_type = 0)
         {            
             if (Client != null)
             {
@@ -119,11 +131,12 @@ namespace DorsaNia.Scene
             ClientID = -1;
 
             IsServer = false;
-            Client = new umw.Network.MultiPlayer.Client(dns_or_address, port);
+            Client = new brisarex.Network.MultiPlayer.Client(dns_or_address, port);
             Client.SetInitializeBuffer = SetInitializeBuffer;
             Client.OnConnect = OnConnect;
             Client.OnDisconnect = OnDisconnect;
             Client.VersionID = Version.VersionID;
+            Client.Password = password;
             m_sent_personal_data = false;
             m_sent_acc_info_data = false;
             return Client.Start();
@@ -171,7 +184,7 @@ namespace DorsaNia.Scene
         /// <summary>
         /// send miscs
         /// </summary>
-        public static void Update(BufferType buffer_type, byte[] input_data, int input_size)
+        public static void Update(BufferType buffer_type, byte[] input_data = null, int input_size = 0)
         {
             // send
             if (Client == null) return;
@@ -319,7 +332,7 @@ namespace DorsaNia.Scene
             return new byte[0];
         }
 
-        static void SetInitializeBuffer(byte[] buffer, umw.Network.MultiPlayer.Client client)
+        static void SetInitializeBuffer(byte[] buffer, brisarex.Network.MultiPlayer.Client client)
         {
             if (State == TaskState.Disconnect)
             {
@@ -395,7 +408,7 @@ namespace DorsaNia.Scene
         /// <summary>
         /// サーバーからの接続通知。
         /// </summary>
-        static void OnConnect(umw.Network.MultiPlayer.Client o)
+        static void OnConnect(brisarex.Network.MultiPlayer.Client o)
         {
             State = P2P.TaskState.Select;
             ClientID = o.ID;
@@ -404,7 +417,7 @@ namespace DorsaNia.Scene
         /// <summary>
         /// サーバーからの切断通知。
         /// </summary>
-        static void OnDisconnect(umw.Network.MultiPlayer.Client o)
+        static void OnDisconnect(brisarex.Network.MultiPlayer.Client o)
         {
             State = P2P.TaskState.Disconnect;
         }

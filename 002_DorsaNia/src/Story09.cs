@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DorsaNia.Game.Main;
-using DorsaNia.Game.Screen;
 using umw;
 using System.Collections;
 using System.Collections.Generic;

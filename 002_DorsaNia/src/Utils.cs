@@ -24,5 +24,14 @@ namespace DorsaNia
                 throw new Exception(e.ToString() + " path = " + path);
             }
         }
+
+        /// <summary>
+        /// path + ".dds" があればそれを、なければ path + ".png" を読み込む。
+        /// </summary>
+        public static Texture LoadTextureDDSorPNG(string path)
+        {
+            if (FileManager.Exists(path + ".dds")) return GraphicsManager.CreateTexture(path + ".dds");
+            return GraphicsManager.CreateTexture(path + ".png");
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using DorsaNia.Actor;
 using NetMatchingClient;
+using Core = umw.Core;
 using umw;
 
 namespace DorsaNia.Scene

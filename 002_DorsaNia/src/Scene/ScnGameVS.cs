@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using umw;
 using DorsaNia.Actor;
-using DorsaNia.Game.DataManager;
-using DorsaNia.Game.GameSystem;
 using DorsaNia.Game.User;
-using DorsaNia.Game.Unit;
 using DorsaNia.Scene;
 using NetMatchingClient;
+using Core = umw.Core;
 
 namespace DorsaNia.Game
 {
@@ -285,7 +283,7 @@ namespace DorsaNia.Game
             switch (state)
             {
                 case State.Playing:
-                    if (ShortCut.Utl.IsPushed(Game.GameSystem.SystemData.cdata.Menu))
+                    if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu))
                     {
                         ChangePause();
                         break;
@@ -294,7 +292,7 @@ namespace DorsaNia.Game
                 case State.Pause:
                 case State.SelectSurrender:
                 case State.SelectEscape:
-                    if (ShortCut.Utl.IsPushed(Game.GameSystem.SystemData.cdata.Menu) || Mouse.RightState == MouseState.Up)
+                    if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu) || Mouse.RightState == MouseState.Up)
                     {
                         ChangePlaying();
                         break;
@@ -581,7 +579,7 @@ namespace DorsaNia.Game
             switch (state)
             {
                 case State.Playing:
-                    if (ShortCut.Utl.IsPushed(Game.GameSystem.SystemData.cdata.Menu))
+                    if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu))
                     {
                         ChangePause();
                         break;
@@ -589,7 +587,7 @@ namespace DorsaNia.Game
                     break;
                 case State.Pause:
                 case State.SelectSurrender:
-                    if (ShortCut.Utl.IsPushed(Game.GameSystem.SystemData.cdata.Menu) || Mouse.RightState == MouseState.Up)
+                    if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu) || Mouse.RightState == MouseState.Up)
                     {
                         ChangePlaying();
                         break;

@@ -49,6 +49,7 @@ namespace NetMatchingClient
             ,AUTOMATCH_2V2
             ,AUTOMATCH_3V3
             ,AUTOMATCH_4V4
+            ,OnlineLounge
             , AUTOMATCH_TEST = 15
         }
         #endregion
@@ -374,6 +375,23 @@ namespace NetMatchingClient
                 webClient.Dispose();
             }
             return ret;
+        }
+
+        // ロビーの部屋一覧(XML)を取得
+        public string GetLoungeXml()
+        {
+            WebClient webClient = new WebClient();
+            try
+            {
+                webClient.Encoding = utf8Encoding;
+                webClient.Headers.Add("user-agent", "BoushuenMyUseragent/getLounge");
+                return webClient.DownloadString(baseUrl + "lounge.php");
+            }
+            catch { return string.Empty; }
+            finally
+            {
+                webClient.Dispose();
+            }
         }
 
         // clear uid

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Collision2D;
 using umw;
-using umw.Assets;
 
 namespace DorsaNia.Game.Main
 {

@@ -5,14 +5,14 @@ namespace DorsaNia.Game.User
 {
     class InitializeData
     {
-        public int Type = 1;
+        public UserType Type = UserType.Com;
         public string PlayerName = string.Empty;
 
         public InitializeData() { }
 
         public InitializeData(int type, string playerName)
         {
-            Type = type;
+            Type = (UserType)type;
             PlayerName = playerName;
         }
     }

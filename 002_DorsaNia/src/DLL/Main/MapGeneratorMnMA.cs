@@ -9,12 +9,12 @@ namespace DorsaNia.Game.Main
 		protected override MapMaterial CreateMaterial()
 		{
 			var mt = new MapMaterial();
-			mt.Materials[(int)MaterialType.Grass] = new umw.Texture[1];
-			mt.Materials[(int)MaterialType.Grass][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material1.png");
-			mt.Materials[(int)MaterialType.Mountain] = new umw.Texture[1];
-			mt.Materials[(int)MaterialType.Mountain][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material2.png");
-			mt.Materials[(int)MaterialType.Water] = new umw.Texture[1];
-			mt.Materials[(int)MaterialType.Water][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material3.png");
+			mt.Materials[1] = new umw.Texture[1];
+			mt.Materials[1][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material1.png");
+			mt.Materials[2] = new umw.Texture[1];
+			mt.Materials[2][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material2.png");
+			mt.Materials[3] = new umw.Texture[1];
+			mt.Materials[3][0] = umw.GraphicsManager.CreateTexture("Map/MahouNoMori_Aki/material3.png");
 			mt.Magic1s = new ResourceKind[5];
 			mt.Magic1s[0] = mt.LoadResourceKind("Map/MahouNoMori_Aki/Resource/Power1");
 			mt.Magic1s[1] = mt.LoadResourceKind("Map/MahouNoMori_Aki/Resource/Power2");
@@ -202,7 +202,7 @@ namespace DorsaNia.Game.Main
 			for (var i = 0; i < civ.Length; i++)
 			{
 				ApplyToCircle(pp[i], 11, tiles, a => a.IsUserArea = true);
-				if (!AddBuilding(pp[i].X - 1, pp[i].Y - 1, BuildingType.Temple, civ[i], tiles)) throw new Exception();
+				if (!AddBuilding(pp[i].X - 1, pp[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles)) throw new Exception();
 			}
 
 			// ユニット、魔力、作物設置

@@ -68,7 +68,7 @@ namespace DorsaNia.Game.Main {
                             }
                             scnUI._DrawText(0x116, 0x1c4, building.Kind.Name, 1f, 1f, 1f);
                             if (civilization.SBuilding.pnum == n) {
-                                if (building.IsCompleted() && (building.buttonorder == Building.ButtonOrderType.Default) && (stationed == 0)) {
+                                if (building.IsCompleted() && (building.buttonorder == Building.ButtonOrder.None) && (stationed == 0)) {
                                     scnUI._DrawText(0x17a, 0x1d4, g.Civilizations[building.pnum].PlayerName, 1f, 1f, 1f);
                                     scnUI._DrawText(0x17a, 0x1e2, "チーム" + g.Civilizations[building.pnum].team, 1f, 1f, 1f);
                                 }
@@ -215,7 +215,7 @@ namespace DorsaNia.Game.Main {
                     int row = 0;
                     foreach (Civilization other in sorted) {
                         Color color = GameSetting.PlayerLightColors[other.pnum];
-                        if (other.State != Civilization.Status.Activated) {
+                        if (other.State != Rule.State.Normal) {
                             color.A = 0.5f;
                         }
                         string level = string.Empty;

@@ -34,7 +34,7 @@ namespace DorsaNia.Scene
             Position.Y = pos.Y + m_BtnTextureList[0].Size.Y/2f - 1;
             Priority = priority;
             DrawingPriority = drawingPriority;
-            Font = DorsaNia.Scene.CommonResource.Font;
+            Font = DorsaNia.CommonResource.Font;
             CenterPosition = CenterPosition.CENTER;
             MerginX = mergin;
 

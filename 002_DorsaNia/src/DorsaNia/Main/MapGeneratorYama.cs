@@ -195,7 +195,7 @@ namespace DorsaNia.Game.Main
                 // 周囲12マスは視界が効く
                 ApplyToCircle(startPoints[i], 11, tiles, t => t.IsUserArea = true);
                 // 中央に神殿を作る
-                if (!AddBuilding(startPoints[i].X - 1, startPoints[i].Y - 1, BuildingType.Temple, civ[i], tiles))
+                if (!AddBuilding(startPoints[i].X - 1, startPoints[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles))
                     throw new Exception();
             }
 

@@ -138,7 +138,7 @@ namespace DorsaNia.Game.Main
 			for (Int32 i = 0; i < civ.Length; i++)
 			{
 				ApplyToCircle(centers[i], 11, tiles, (a) => a.IsUserArea = true);
-				if (!AddBuilding(centers[i].X - 1, centers[i].Y - 1, BuildingType.TownHall, civ[i], tiles))
+				if (!AddBuilding(centers[i].X - 1, centers[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles))
 					throw new Exception();
 			}
 

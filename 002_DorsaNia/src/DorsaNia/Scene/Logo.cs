@@ -10,7 +10,7 @@ namespace DorsaNia.Scene {
             Version.StartGettingLatestVersion();
 
 			logo = GraphicsManager.CreateTexture("System/Logo.png");
-            StreamSound sound = Scene.ResourceSound.GetStreamSound("Logo");
+            StreamSound sound = ResourceSound.GetStreamSound("Logo");
             if (sound == null) {
                 throw new Exception("ロゴ画面のBGMが読み込めません。");
             }

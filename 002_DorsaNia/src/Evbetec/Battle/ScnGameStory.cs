@@ -1,11 +1,11 @@
 using System;
+using Action = System.Action;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DorsaNia.Actor;
 using DorsaNia.Game.Main;
-using DorsaNia.Game.Network;
 using DorsaNia.Game.User;
 using Uguu.IO.Csv;
 using umw;
@@ -344,13 +344,13 @@ namespace DorsaNia.Game
 					return;
 				}
 
-				m_Users[0] = UserCreator.CreateUser(new InitializeData(0, SystemData.MyName));
+				m_Users[0] = UserCreator.CreateUser(new User.InitializeData(0, SystemData.MyName));
 				m_Users[0].main = Main;
 				m_Users[0].ai = Main.Civilizations[0].AI;
 				Main.Civilizations[0].PlayerName = SystemData.MyName;
 				for (Int32 i = 1; i < Main.Civilizations.Length; i++)
 				{
-					m_Users[i] = UserCreator.CreateUser(new InitializeData(1, "Com" + i));
+					m_Users[i] = UserCreator.CreateUser(new User.InitializeData(1, "Com" + i));
 					m_Users[i].main = Main;
 					m_Users[i].ai = Main.Civilizations[i].AI;
 					Main.Civilizations[i].PlayerName = "Com" + i;
@@ -428,14 +428,14 @@ namespace DorsaNia.Game
 
 				if (state == State.Playing)
 				{
-					if (ShortCut.Utl.IsPushed(SystemData.cdata.Menu))
+					if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu))
 					{
 						ChangePause();
 					}
 				}
 				else if (state != State.Escaping)
 				{
-					if (ShortCut.Utl.IsPushed(SystemData.cdata.Menu) ||
+					if (User.ShortCut.Utl.IsPushed(SystemData.cdata.Menu) ||
 						Mouse.RightState == MouseState.Push)
 					{
 						ChangePlaying();

@@ -57,6 +57,7 @@ namespace DorsaNia.Game.Main
         public int EscapingFromBuildingTime;//退却時の処理
 
         public byte ComType;
+        public const byte BABA_9 = 9, BABA_10 = 10, BABA_11 = 11, BABA_12 = 12, BABA_13 = 13, BABA_14 = 14; // ComType の値(COMの行動段階)
         public float ComTX;
         public float ComTY;
         public float ComAttackX;

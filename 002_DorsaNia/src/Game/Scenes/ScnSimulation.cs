@@ -3,7 +3,6 @@ using System.Collections;
 using DorsaNia.Game.Main;
 using DorsaNia.Game.User;
 using umw;
-using umwutls;
 using DorsaNia.Scene;
 
 namespace DorsaNia.Game

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using umw.Extra;
 using System.Collections.Generic;
 
 namespace DorsaNia.Scene
@@ -1122,10 +1121,10 @@ namespace DorsaNia.Scene
         public static bool IsNvN()
         {
             if (NetMatchingClient.AutoMatching.Instance.isAutoMatching == true &&
-                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.OneVOne ||
-                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.TwoVTwo ||
-                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.ThreeVThree ||
-                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.FourVFour))
+                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_1V1 ||
+                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_2V2 ||
+                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_3V3 ||
+                NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_4V4))
                  return true;
 
             return false;
@@ -1134,7 +1133,7 @@ namespace DorsaNia.Scene
         public static bool IsOneVOne()
         {
             if (NetMatchingClient.AutoMatching.Instance.isAutoMatching == true &&
-                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.OneVOne)) return true;
+                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_1V1)) return true;
 
             return false;
         }
@@ -1142,7 +1141,7 @@ namespace DorsaNia.Scene
         public static bool IsTwoVTwo()
         {
             if (NetMatchingClient.AutoMatching.Instance.isAutoMatching == true &&
-                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.TwoVTwo)) return true;
+                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_2V2)) return true;
 
             return false;
         }
@@ -1150,7 +1149,7 @@ namespace DorsaNia.Scene
         public static bool IsThreeVThree()
         {
             if (NetMatchingClient.AutoMatching.Instance.isAutoMatching == true &&
-                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.ThreeVThree)) return true;
+                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_3V3)) return true;
 
             return false;
         }
@@ -1159,7 +1158,7 @@ namespace DorsaNia.Scene
         public static bool IsFourVFour()
         {
             if (NetMatchingClient.AutoMatching.Instance.isAutoMatching == true &&
-                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.FourVFour)) return true;
+                (NetMatchingClient.Match.Instance.gameType == NetMatchingClient.Match.GameType.AUTOMATCH_4V4)) return true;
 
             return false;
         }

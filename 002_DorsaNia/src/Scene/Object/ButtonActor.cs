@@ -7,12 +7,16 @@ namespace DorsaNia.Scene
     class ButtonActor : Actor2DSprite
     {
         public event Action MouseDown;
+        public event Action MouseUp;
 
         public Texture DisableButtonTexture { get; set; }
         public Texture MouseOverTexture { get; set; }
         public bool Enabled { get; set; }
+        /// <summary>開いている子シーン。生きている間は入力を受け付けない</summary>
+        public Scene2D ChildScene { get; set; }
 
         int restTime = 0;
+        bool pressed = false;
 
         RectF rect = new RectF();
 
@@ -62,7 +66,7 @@ namespace DorsaNia.Scene
             //ボタン内にマウスがある場合
             if (rect.X + rect.Width > mpos.X && mpos.X > rect.X
                 && rect.Y + rect.Height > mpos.Y && mpos.Y > rect.Y
-                && Enabled)
+                && Enabled && (ChildScene == null || !ChildScene.IsAlive))
             {
                 Texture = textureSelected;
 
@@ -74,6 +78,7 @@ namespace DorsaNia.Scene
                         CommonResource.StaticSounds.GetSound("Click").Play();
                         MouseDown();
                         restTime = 12;
+                        pressed = true;
                     }
                 }
             }
@@ -84,6 +89,15 @@ namespace DorsaNia.Scene
 
             }
 
+            //押したボタンが離されたとき
+            if (pressed && Mouse.LeftState == MouseState.Release)
+            {
+                pressed = false;
+                if (MouseUp != null)
+                {
+                    MouseUp();
+                }
+            }
         }
 
         protected override void DrawActor()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorsaNia.Game.Main;
-using DorsaNia.Game.Script;
 
 namespace DorsaNia.Game.Main
 {
@@ -79,7 +78,7 @@ namespace DorsaNia.Game.Main
 			u.time = 0;
 
 			u.AFrame = 0;
-			u.Targetu = u.Targetb = u.Targetr = null;
+			u.Targetu = null; u.Targetb = null; u.Targetr = null;
 			u.TargetrType = -1;
 			u.IsHitEnable = true;
 			u.Direction = 0;
@@ -93,7 +92,7 @@ namespace DorsaNia.Game.Main
 			u.ComIsWaitingUnit = false;
 
 			u.AIReset();
-			ComAI.SetComType(u, ComType.Normal);
+			ComAI.SetComType(u, 0);
 
 			u.Position.X = -10000;
 			u.Position.Y = -10000;
@@ -106,7 +105,7 @@ namespace DorsaNia.Game.Main
 
 			if (main.IsStarted())
 			{
-				main.Civilizations[pnum].RS[(int)ResourceManager.Resource.EXP] += u.Kind.MakeExp;
+				main.Civilizations[pnum].RS[3] += u.Kind.MakeExp;
 				main.Civilizations[pnum].AddCreateScore(u.Category.mv);
 				main.m_BulletManager.AddEffectBullet(u.PositionX, u.PositionY, u.pnum, "ユニット生成", null);
 
@@ -207,7 +206,7 @@ namespace DorsaNia.Game.Main
                         if (u.pnum != u.KilledFrom) //味方殺し以外
                         {
                             //殺したやつにポインタ
-                            c[u.KilledFrom].RS[(int)ResourceManager.Resource.EXP] += u.Kind.BreakExp;
+                            c[u.KilledFrom].RS[3] += u.Kind.BreakExp;
                             c[u.KilledFrom].AddUnitBreakScore(u.Category.mv);
                             c[u.KilledFrom].KillUnitsCount++;
                         }
@@ -215,13 +214,13 @@ namespace DorsaNia.Game.Main
                         if (u.pnum >= 0)
                         {
                             //自分にポインタ
-                            c[u.pnum].RS[(int)ResourceManager.Resource.EXP] += u.Kind.BrokenExp;
+                            c[u.pnum].RS[3] += u.Kind.BrokenExp;
                         }
                     }
                     else if (u.pnum >= 0) //自殺
                     {
                         c[u.pnum].RemoveCreateScore(u.Category.mv);
-                        c[u.pnum].RS[(int)ResourceManager.Resource.EXP] += u.Kind.SuicideExp;
+                        c[u.pnum].RS[3] += u.Kind.SuicideExp;
                     }
 
                     u.HP = 0;
@@ -229,7 +228,7 @@ namespace DorsaNia.Game.Main
                     u.DeathTime = 35;
 
                     u.Geto = null;
-                    u.Targetu = u.Targetb = u.Targetr = null;
+                    u.Targetu = null; u.Targetb = null; u.Targetr = null;
                     u.TargetrType = -1;
 
                     u.TargetCollision = null;
@@ -275,7 +274,7 @@ namespace DorsaNia.Game.Main
                     u.IsEffected = false;
 
                     u.AIReset();
-                    ComAI.SetComType(u, ComType.Normal);
+                    ComAI.SetComType(u, 0);
                     u.ComTID = -1;
 
                     Utls.RemovefromSelect(c, u);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorsaNia.Data.XML;
 
 namespace DorsaNia.Game.Stories
 {
@@ -220,7 +219,7 @@ namespace DorsaNia.Game.Stories
             while (true)
             {
                 //天国状態解除
-                if (this.Main.Civilizations[0].State != Main.CivilizationState.Heaven)
+                if (this.Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
                 {
                     foreach (var civ in this.Main.Civilizations.Skip(1))
                     {

@@ -11,7 +11,7 @@ namespace DorsaNia.Game.User.ShortCut
         {
             if (keyCode <= ShortcutKeyCode.AmountShiftKey)
             {
-                if (Keyborad.GetState(keyCode) == KeyState.Push)
+                if (Keyborad.GetState((KeyCode)keyCode) == KeyState.Push)
                 {
                     return true;
                 }

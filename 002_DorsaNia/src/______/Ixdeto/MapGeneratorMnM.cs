@@ -162,7 +162,7 @@ namespace DorsaNia.Game.Main {
                 ApplyToCircle(starts[i], 11, tiles, delegate(Tile a) {
                     a.IsUserArea = true;
                 });
-                if (!AddBuilding(starts[i].X - 1, starts[i].Y - 1, BuildingType.City, civ[i], tiles))
+                if (!AddBuilding(starts[i].X - 1, starts[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles))
                     throw new Exception();
             }
             for (int i = 0; i < civ.Length; ++i) {

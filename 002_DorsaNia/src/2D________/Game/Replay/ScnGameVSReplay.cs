@@ -1,11 +1,10 @@
 using System;
 using umw;
-using Utl = DorsaNia.Game.User.ShortCut.Utl;
 using DorsaNia.Actor;
-using umwutls;
 
 namespace DorsaNia.Game
 {
+    using Utl = DorsaNia.Game.User.ShortCut.Utl;
     class ScnGameVSReplay : ScnGameVS
     {
         enum State

@@ -103,7 +103,7 @@ namespace DorsaNia.Game.Main
             {
                 return;
             }
-            if (c.State != Rule.State.Alive)
+            if (c.State != Rule.State.Normal)
             {
                 return;
             }
@@ -143,7 +143,7 @@ namespace DorsaNia.Game.Main
             {
                 rescuetime--;
             }
-            if (umplay < 30 && ums[umplay].Type != UserMessage.MessageType.Null)
+            if (umplay < 30 && ums[umplay].Type != UserMessage.MessageType.None)
             {
                 m.PartCopy(ums[umplay]);
                 ums[umplay].Reset();
@@ -203,7 +203,7 @@ namespace DorsaNia.Game.Main
                     {
                         GetRUnit[(int) us[b].Targetr.Kind.type]++;
                         GetRUnitAll++;
-                    } else if (us[b].action == Unit_action.BASIC)
+                    } else if (us[b].action == Action.Type.None)
                     {
                         if (us[b].ComType <= Unit.BABA_9 || us[b].free > 1000)
                         {
@@ -424,14 +424,14 @@ namespace DorsaNia.Game.Main
                                 if (us[a].Targetu == null)
                                 {
                                     ScnGame.Collision2DManager.GetHitCircle(us[a].PositionX, us[a].PositionY, 20, ref GameObj.AllMaskAttribute,
-                                        out colSRes,
-                                        out resCount);
+                                        ref colSRes,
+                                        ref resCount);
                                 }
                                 else
                                 {
                                     ScnGame.Collision2DManager.GetHitCircle(us[a].PositionX, us[a].PositionY, 120, ref GameObj.AllMaskAttribute,
-                                        out colSRes,
-                                        out resCount);
+                                        ref colSRes,
+                                        ref resCount);
                                 }
                                 for (int c = 0; c < resCount; c++)
                                 {
@@ -489,7 +489,7 @@ namespace DorsaNia.Game.Main
 
                         SetComType(us[a],Unit.BABA_12);
                         us[a].blockedtime = 0;
-                        if (us[a].UserOrder == Order.Type.Null || (us[a].Targetb != null && us[a].Targetb.Category.type == BuildingType.Wall))
+                        if (us[a].UserOrder == Order.Type.None || (us[a].Targetb != null && us[a].Targetb.Category.type == BuildingType.Wall))
                         {
 
                             ums[umnum].Type = UserMessage.MessageType.SelectNewUnit;
@@ -534,7 +534,7 @@ namespace DorsaNia.Game.Main
                     {
                         if (us[a].Category.rank == 0 && (!us[a].Kind.spell.enable || us[a].Kind.spell.ChargeTime != 0))
                         {
-                            if (us[a].Command == CommandType.Null && us[a].ComType < Unit.BABA_10 && !AllAttack)
+                            if (us[a].Command == CommandType.Normal && us[a].ComType < Unit.BABA_10 && !AllAttack)
                             {
                                 if (umnum >= 29)
                                 {
@@ -607,8 +607,8 @@ namespace DorsaNia.Game.Main
                             Collision2D.CollisionObject[] colSRes = null;
                             int resCount = 0;
                             ScnGame.Collision2DManager.GetHitCircle(us[a].PositionX, us[a].PositionY, 10, ref GameObj.AllMaskAttribute,
-                                out colSRes,
-                                out resCount);
+                                ref colSRes,
+                                ref resCount);
                             for (int k = 0; k < resCount; k++)
                             {
                                 if (colSRes[k].UserData is Building)
@@ -666,14 +666,14 @@ namespace DorsaNia.Game.Main
                         if (us[a].ComTID != -1)
                         {
                             ScnGame.Collision2DManager.GetHitCircle(us[a].PositionX, us[a].PositionY, 80, ref GameObj.AllMaskAttribute,
-                                out colSRes,
-                                out resCount);
+                                ref colSRes,
+                                ref resCount);
                         }
                         else
                         {
                             ScnGame.Collision2DManager.GetHitCircle(us[a].PositionX, us[a].PositionY, 560, ref GameObj.AllMaskAttribute,
-                                out colSRes,
-                                out resCount);
+                                ref colSRes,
+                                ref resCount);
                         }
 
                         for (int c = 0; c < resCount; c++)
@@ -749,7 +749,7 @@ namespace DorsaNia.Game.Main
             Groupnumunlimited = 0;
             for (int a = 0; a < us.Count; a++)
             {
-                if (us[a].DeathTime == 0 && us[a].pnum == c.pnum && us[a].action == Unit_action.BASIC && us[a].Category.Pattern[1] && us[a].Category.rank > 0 && Utls.Getr(us[a].PositionX, us[a].PositionY, GatherX[0], GatherY[0]) < DefenceRange * DefenceRange)
+                if (us[a].DeathTime == 0 && us[a].pnum == c.pnum && us[a].action == Action.Type.None && us[a].Category.Pattern[1] && us[a].Category.rank > 0 && Utls.Getr(us[a].PositionX, us[a].PositionY, GatherX[0], GatherY[0]) < DefenceRange * DefenceRange)
                 {
                     if (us[a].ComType < Unit.BABA_10 || us[a].free > 1000)
                     {
@@ -952,7 +952,7 @@ namespace DorsaNia.Game.Main
                 {
                     return;
                 }
-                if (bs[a].Category == bc2 && bs[a].DeathTime == 0 && bs[a].pnum == c.pnum && bs[a].buttonorder == Building_production.NULL && bs[a].madepercent == 100)
+                if (bs[a].Category == bc2 && bs[a].DeathTime == 0 && bs[a].pnum == c.pnum && bs[a].buttonorder == Building.ButtonOrder.None && bs[a].madepercent == 100)
                 {
 
                     var candidate = false;
@@ -1034,7 +1034,7 @@ namespace DorsaNia.Game.Main
                 {
                     return;
                 }
-                if (bs[a].Category == bc2 && bs[a].DeathTime == 0 && bs[a].pnum == c.pnum && bs[a].buttonorder == Building_production.NULL && bs[a].madepercent == 100)
+                if (bs[a].Category == bc2 && bs[a].DeathTime == 0 && bs[a].pnum == c.pnum && bs[a].buttonorder == Building.ButtonOrder.None && bs[a].madepercent == 100)
                 {
                     ums[umnum].Type = UserMessage.MessageType.SelectNewBuilding;
                     ums[umnum].ID[0] = a;
@@ -1159,8 +1159,8 @@ namespace DorsaNia.Game.Main
                         Collision2D.CollisionObject[] colSRes = null;
                         int resCount = 0;
                         ScnGame.Collision2DManager.GetHitRectangle(x2, y, 32 * (bd.Size + 2), 32 * (bd.Size + 2), ref GameObj.AllMaskAttribute,
-                            out colSRes,
-                            out resCount);
+                            ref colSRes,
+                            ref resCount);
                         for (int i = 0; i < resCount; i++)
                         {
                             if (colSRes[i].UserData is Building || colSRes[i].UserData is Resource)
@@ -1231,8 +1231,8 @@ namespace DorsaNia.Game.Main
                         Collision2D.CollisionObject[] colSRes = null;
                         int resCount = 0;
                         ScnGame.Collision2DManager.GetHitRectangle(x2, y, 32 * bd.Size, 32 * bd.Size, ref GameObj.AllMaskAttribute,
-                            out colSRes,
-                            out resCount);
+                            ref colSRes,
+                            ref resCount);
                         for (int i = 0; i < resCount; i++)
                         {
                             if (colSRes[i].UserData is Building || colSRes[i].UserData is Resource)
@@ -1260,8 +1260,8 @@ namespace DorsaNia.Game.Main
                         {
                             //すぐ近くに対宅地がいた時だけ最終判定
                             ScnGame.Collision2DManager.GetHitCircle(x2, y, 288, ref GameObj.AllMaskAttribute,//9マス分くらいいだろう
-                                 out colSRes,
-                                 out resCount);
+                                 ref colSRes,
+                                 ref resCount);
                             for (int i = 0; i < resCount; i++)
                             {
                                 if (colSRes[i].UserData is Building)
@@ -1402,7 +1402,7 @@ namespace DorsaNia.Game.Main
                 {
                     if (us[a].ComType < Unit.BABA_10 || us[a].free > 1000)
                     {
-                        if (us[a].action == Unit_action.BASIC)
+                        if (us[a].action == Action.Type.None)
                         {
                             if (Groupnum < 40)
                             {
@@ -1546,7 +1546,7 @@ namespace DorsaNia.Game.Main
                     {
                         if (us[a].ComType < Unit.BABA_10 || us[a].free > 1000)
                         {
-                            if (us[a].action == Unit_action.BASIC)
+                            if (us[a].action == Action.Type.None)
                             {
                                 if (Groupnum < 40)
                                 {
@@ -1689,8 +1689,8 @@ namespace DorsaNia.Game.Main
                         int resCount = 0;
                         int s = 0;
                         ScnGame.Collision2DManager.GetHitCircle(ums[umnum].PositionX, ums[umnum].PositionY, BeforeRange, ref GameObj.AllMaskAttribute,
-                        out colSRes,
-                        out resCount);
+                        ref colSRes,
+                        ref resCount);
                         for (int n = 0; n < resCount; n++)
                         {
                             if (colSRes[n].UserData is Building)
@@ -1766,7 +1766,7 @@ namespace DorsaNia.Game.Main
                 bool b = false;
                 foreach (var a in g.Civilizations)
                 {
-                    if (!(g.user[a.pnum] is ComBase) && a.State == Rule.State.Alive)
+                    if (!(g.user[a.pnum] is ComBase) && a.State == Rule.State.Normal)
                     {
                         b = true;
                         break;
@@ -1777,7 +1777,7 @@ namespace DorsaNia.Game.Main
                     int[] scores = new int[8];
                     foreach (var a in g.Civilizations)
                     {
-                        if (a.State == Rule.State.Alive)
+                        if (a.State == Rule.State.Normal)
                         {
                             scores[a.team - 1] += a.Score;
                         }

@@ -248,7 +248,7 @@ namespace DorsaNia.Game.Main
             {
                 ApplyToCircle(starts[i], 11, tiles, (a) => a.IsUserArea = true);//为各个个人区域建立空地
 
-                if (!AddBuilding(starts[i].X - 1, starts[i].Y - 1, BuildingType.CentralUnit, civ[i], tiles))
+                if (!AddBuilding(starts[i].X - 1, starts[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles))
                 {
                     throw new Exception();
                 }

@@ -1,19 +1,17 @@
 using System;
-using umw.Extension;
-using umw.Graphics;
-using umw.Scene;
 using umw;
 using System.Collections.Generic;
 using System.Linq;
 using DorsaNia.Game.Main;
-using DorsaNia.Game.Main.Utl;
+using Unit = DorsaNia.Game.Main.Unit;
+using Building = DorsaNia.Game.Main.Building;
 using DorsaNia.Game.User;
 using DorsaNia.Game.User.ShortCut;
-using DorsaNia.Game.Scenario;
 using Object = DorsaNia.Game.User.ShortCut.Object;
 
 namespace DorsaNia.Game.User
 {
+    using Utl = DorsaNia.Game.User.ShortCut.Utl;
     /// <summary>ユーザからの入力</summary>
     class Human:UserBase
     {
@@ -713,7 +711,7 @@ namespace DorsaNia.Game.User
             }
 
             //give up
-            if (message.Type == UserMessage.MessageType.None && givesUp && c[n].State == Civilization.PlayerState.Alive && !g.IsGameOver())
+            if (message.Type == UserMessage.MessageType.None && givesUp && c[n].State == Main.Rule.State.Normal && !g.IsGameOver())
             {
                 message.Type = UserMessage.MessageType.GiveUp;
                 givesUp = false;

@@ -5,7 +5,6 @@ using System.Linq;
 using DorsaNia.Game.Main;
 using DorsaNia.Scene;
 using umw;
-using ConfigData;
 
 namespace DorsaNia.Game.Stories
 {
@@ -233,7 +232,7 @@ namespace DorsaNia.Game.Stories
             uint time = 0;
             while (true)
             {
-                if (Main.Civilizations[0].State != CivilizationState.Alive)
+                if (Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
                 {
                     foreach (var civ in Main.Civilizations.Skip(1))
                     {

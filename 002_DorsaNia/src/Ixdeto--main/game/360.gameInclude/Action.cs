@@ -1,5 +1,4 @@
 using System;
-using DorsaNia.Game.Main.Unit;
 
 namespace DorsaNia.Game.Main
 {

@@ -4,9 +4,7 @@ using System.Collections;
 using System.Linq;
 using DorsaNia.Game.Main;
 using umw;
-using umwutls;
 
-using DorsaNia.Ally;
 using DorsaNia.Scene;
 using DorsaNia.Actor;
 

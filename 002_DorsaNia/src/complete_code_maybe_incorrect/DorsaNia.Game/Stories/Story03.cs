@@ -153,7 +153,7 @@ namespace DorsaNia.Game.Stories
             for (int i = 0; i < 30; i++) yield return null;
             ResourceSound.Battle_BGM.FadeIn(2f, 1f);
             ResourceSound.Battle_BGM.Play(-1);
-            Main.Civilizations[0].RS[(int)ResourceType.Ether] += 500;
+            Main.Civilizations[0].RS[0] += 500;
             SetAim("目的：勢力レベルNormalにアップグレードする。勢力レベルは博麗神社にてアップグレードできる。");
             for (int i = 0; ; i++)
             {

@@ -222,7 +222,7 @@ namespace DorsaNia.Scene
 
 		public override void OnFirstSync()
 		{
-            NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOBUILD;
+            NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOMATCH_TEST;
             NetMatchingClient.AutoMatching.Instance.setupAutoMatching();
             GameSelectModel.IsAutoMatching = true;
 
@@ -308,7 +308,7 @@ namespace DorsaNia.Scene
                 NetMatchingClient.Match.Instance.wait_port = port;
                 NetMatchingClient.AutoMatching.Instance.setupAutoMatching();
                 GameSelectModel.IsAutoMatching = true;
-                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOBUILD;
+                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOMATCH_TEST;
 
 				// 試しにサーバーを立てる
 				if (!P2P.ConnectAsServer(port, 2, delayA.m_NowValue + 1, (int)NetMatchingClient.Match.Instance.gameType))
@@ -330,7 +330,7 @@ namespace DorsaNia.Scene
                 }
                 SetButtonEnabled(false);
                 cancelA.Enabled = true;
-                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.GUILD_1P1B1V1;
+                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOMATCH_1V1;
 			};
 			AddActor(start1v1A);
 
@@ -344,7 +344,7 @@ namespace DorsaNia.Scene
                 NetMatchingClient.Match.Instance.wait_port = port;
                 NetMatchingClient.AutoMatching.Instance.setupAutoMatching();
                 GameSelectModel.IsAutoMatching = true;
-                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOBUILD;
+                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOMATCH_TEST;
 
 				// 試しにサーバーを立てる
 				if (!P2P.ConnectAsServer(port, 2, delayA.m_NowValue + 1, (int)NetMatchingClient.Match.Instance.gameType))
@@ -364,7 +364,7 @@ namespace DorsaNia.Scene
                 }
                 SetButtonEnabled(false);
                 cancelA.Enabled = true;
-                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.GUILD_3V3V3;
+                NetMatchingClient.Match.Instance.gameType = NetMatchingClient.Match.GameType.AUTOMATCH_TEAM;
             };
 			AddActor(startTeamA);
 

@@ -148,7 +148,7 @@ namespace DorsaNia.Game.Stories
             poss.AddRange(Enumerable.Range(0, 50).Select(y => new Tuple<int, int>(49, y)));
             poss.AddRange(Enumerable.Range(0, 50).Select(x => new Tuple<int, int>(49 - x, 49)));
             poss.AddRange(Enumerable.Range(0, 50).Select(y => new Tuple<int, int>(0, 49 - y)));
-            UnitCategory table = null;
+            DorsaNia.Game.Main.UnitCategory table = null;
             foreach (var apos in poss.Select((a, __) => new { Index = __, Value = a }))
             {
                 switch (apos.Index % 3)
@@ -223,7 +223,7 @@ namespace DorsaNia.Game.Stories
                 {
                     SetAim(string.Format("目的：あと{0}分生存", 10 - (int)time / 30 / 60));
                 }
-                if (Main.Civilizations[0].State != Teams.TeamState.Alive)
+                if (Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
                 {
                     foreach (var pl in Main.Civilizations.Skip(1))
                     {

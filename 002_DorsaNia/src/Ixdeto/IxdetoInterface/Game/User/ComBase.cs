@@ -1,6 +1,5 @@
 using System;
 using umw;
-using umw.Debug;
 
 using DorsaNia.Game.Main;
 

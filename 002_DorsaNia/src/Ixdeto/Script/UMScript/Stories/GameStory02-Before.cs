@@ -243,7 +243,7 @@ namespace DorsaNia.Game.Stories
 			Console.WriteLine("Scene:GameStory01:OnVanish:Start");
 			base.OnVanish();
 			int pnum = 0;
-			if (Main.IsGameOver(out pnum) && Main.Civilizations[0].team == pnum)
+			if (Main.IsGameOver(ref pnum) && Main.Civilizations[0].team == pnum)
 			{
 				SaveData.StageCleared[0] = true;
 				SaveData.Save();

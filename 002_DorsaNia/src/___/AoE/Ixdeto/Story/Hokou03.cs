@@ -10,9 +10,9 @@ namespace DorsaNia.Game.Stories
 	{
       Texture aliceHuman;
       Texture alice_m_Human;
-		protected override DorsaNia.Game.Main.Story CreateInitializeStoryParamater()
+		protected override DorsaNia.Game.Story CreateInitializeStoryParamater()
 		{
-			DorsaNia.Game.Main.Story story = new DorsaNia.Game.Main.Story();
+			DorsaNia.Game.Story story = new DorsaNia.Game.Story();
 			story.LoadMap("Story/Hokou03.csv");
 			story.LoadTiles("Story/Hokou03Map.csv");
 			return story;
@@ -171,8 +171,8 @@ namespace DorsaNia.Game.Stories
 		}
 		bool ExistsUnits(int x , int y, int radius )
 		{
-			float fx , fy;
-			Utls.MapTipNumbertoTipCenterPosition( x , y , out fx , out fy );
+			float fx = 0 , fy = 0;
+			Utls.MapTipNumbertoTipCenterPosition( x , y , ref fx , ref fy );
 			Unit[] units = Main.m_UnitManager.GetUnits(u=>u.pnum == 0);
 			foreach( Unit u in units )
 			{

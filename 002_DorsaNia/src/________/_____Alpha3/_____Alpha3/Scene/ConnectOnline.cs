@@ -97,7 +97,7 @@ namespace DorsaNia.Scene
 				{
 					SetButtonEnabled(false);
 					// サーバーとして指定の待ち受けポートで接続.
-					umw.P2P.ConnectAsServer(m_server_port, 2, m_delay, 0);
+					P2P.ConnectAsServer(m_server_port, 2, m_delay, 0);
 				};
 
 				this.AddActor(b);
@@ -108,7 +108,7 @@ namespace DorsaNia.Scene
 				{
 					SetButtonEnabled(false);
 					// クライアントとして指定先のアドレスとポートで接続.
-					umw.P2P.ConnectAsClient(m_client_address, m_client_port, 0);
+					P2P.ConnectAsClient(m_client_address, m_client_port, 0);
 				};
 
 				this.AddActor(c);
@@ -118,7 +118,7 @@ namespace DorsaNia.Scene
 				d.MouseDown += () =>
 				{
 					SetButtonEnabled(false);
-					umw.P2P.Disconnect();
+					P2P.Disconnect();
 					ToNext(false);
 				};
 
@@ -139,7 +139,7 @@ namespace DorsaNia.Scene
 			// ゲーム進行状況を読み込む.
 			SaveConfig.Load();
 
-			GameSelectModel.Reset();
+			GameSelectModel.Reset(GameMode.Online);
 		}
 
 		public override void OnUpdated()
@@ -151,12 +151,12 @@ namespace DorsaNia.Scene
 			{
 				case TaskState.Disconnect:
 					// 接続前 から 接続開始.
-					if (umw.P2P.IsConnecting())
+					if (P2P.IsConnecting())
 					{
 						Console.WriteLine("Network : Disconnect : 接続開始");
 						m_state = TaskState.Connecting;
 					}
-					else if (umw.P2P.IsConnected())
+					else if (P2P.IsConnected())
 					{
 						ToNext(true);
 
@@ -168,15 +168,15 @@ namespace DorsaNia.Scene
 
 				case TaskState.Connecting:
 					// 接続中から 接続失敗.
-					if (umw.P2P.IsDisconnect())
+					if (P2P.IsDisconnect())
 					{
 						Console.WriteLine("Network : Connecting : 接続失敗");
 						SetButtonEnabled(true);
-						umw.P2P.Disconnect();
+						P2P.Disconnect();
 						m_state = TaskState.Disconnect;
 					}
 					// 接続中から 接続完了.
-					else if (umw.P2P.IsConnected())
+					else if (P2P.IsConnected())
 					{
 						ToNext(true);
 						Console.WriteLine("Network : Connecting : 接続完了");
@@ -186,9 +186,9 @@ namespace DorsaNia.Scene
 
 				case TaskState.Connected:
 					// 接続時の切断.
-					if (umw.P2P.IsDisconnect())
+					if (P2P.IsDisconnect())
 					{
-						umw.P2P.Disconnect();
+						P2P.Disconnect();
 						SetButtonEnabled(true);
 						Console.WriteLine("Network : Connected : 切断されました。");
 						m_state = TaskState.Disconnect;

@@ -12,10 +12,16 @@ namespace DorsaNia.Game.Main
     using System.Diagnostics;
     using System.Linq;
     using umw;
-    using umw.Constants;
 
     internal class GameMain
     {
+        /// <summary>Civilization.SelectAction の値</summary>
+        internal static class Action
+        {
+            public const int Convert = 1;    // 駐留させる建物を選ぶ
+            public const int SpellCast = 2;  // スペルカードを使う方向を選ぶ
+        }
+
         private System.Action ruleEvent;
         public int Time;
         public int Seed;
@@ -154,7 +160,7 @@ namespace DorsaNia.Game.Main
                 if (this.Civilizations[index2].AI != null)
                     this.Civilizations[index2].AI.SetUP();
             }
-            if (data.Time == DorsaNia.Game.LimitTime.None)
+            if (data.Time == DorsaNia.Game.LimitTime.Nonlimit)
                 this.LimitTime = 1073741823;
             else if (data.Time == DorsaNia.Game.LimitTime.Time30)
                 this.LimitTime = 54000;
@@ -481,7 +487,7 @@ namespace DorsaNia.Game.Main
             this.executedMessages.Add(UserMessage.MessageType.None, (m, n) => { });
             this.executedMessages.Add(UserMessage.MessageType.AddNumberedUnits, this.AddNumberedUnits);
             this.executedMessages.Add(UserMessage.MessageType.AddNumberedBuildings, this.AddNumberedBuildings);
-            this.executedMessages.Add(UserMessage.MessageType.TalkMessage, this.ReceiveInputedMessage);
+            this.executedMessages.Add(UserMessage.MessageType.SendMessage, this.ReceiveInputedMessage);
             this.executedMessages.Add(UserMessage.MessageType.OutUnit, this.OutUnitsWhoStationInTheBuilding);
             this.executedMessages.Add(UserMessage.MessageType.SelectStartWallPosition, this.SelectStartWallPosition);
             this.executedMessages.Add(UserMessage.MessageType.Flare, this.Flare);
@@ -1190,7 +1196,7 @@ namespace DorsaNia.Game.Main
                                 sUnit.ClearOrder();
                                 sUnit.BeSettedNewOrder = false;
                                 sUnit.SetOrder(Order.Type.None);
-                                sUnit.action = Action.Type.None;
+                                sUnit.action = DorsaNia.Game.Main.Action.Type.None;
                                 Event.FrameReset(sUnit);
                                 Ability.PayCost(spell, this.Civilizations[n].RS, spell.Cost);
                                 sUnit.TargetX = message.PositionX;
@@ -1202,7 +1208,7 @@ namespace DorsaNia.Game.Main
                                 spell.StartAbility();
                                 spell.Init();
                                 Unit unit = this.Civilizations[n].SUnit[0];
-                                if (Utls.IsPointInPlayerScreenRough((double)unit.PositionX, (double)unit.PositionY, unit.main, unit.main.DrawnUserNumber))
+                                if (Utls.IsPointInPlayerScreenRough(unit.PositionX, unit.PositionY, unit.main, unit.main.DrawnUserNumber))
                                 {
                                     StaticSound sound = StaticSoundContainer.GetSound("StartSpell", new StaticSoundContainer[2]
                                     {
@@ -1300,7 +1306,7 @@ namespace DorsaNia.Game.Main
                     if (!Utls.SameTeam((int)selectedBuilding.pnum, (int)this.m_UnitManager.Units[message.ID[0]].pnum, this.Civilizations))
                     {
                         this.targetResetBuild(n, selectedBuilding);
-                        Event.FrameReset((GameObj)selectedBuilding);
+                        Event.FrameReset(selectedBuilding);
                         selectedBuilding.Targetu = this.m_UnitManager.Units[message.ID[0]];
                         this.Civilizations[n].TargetObj = (GameObj)this.m_UnitManager.Units[message.ID[0]];
                         this.Civilizations[n].ClickTime = 0;
@@ -1442,7 +1448,7 @@ namespace DorsaNia.Game.Main
                         target.ClearOrder();
                         target.BeSettedNewOrder = false;
                         target.SetOrder(Order.Type.None);
-                        target.action = Action.Type.Move;
+                        target.action = DorsaNia.Game.Main.Action.Type.Move;
                         Event.FrameReset(target);
                         target.Targetb = this.m_BuildingManager.Buildings[message.ID[0]];
                         this.Civilizations[n].TargetObj = (GameObj)this.m_BuildingManager.Buildings[message.ID[0]];
@@ -1650,7 +1656,7 @@ namespace DorsaNia.Game.Main
                             spell.StartAbility();
                             spell.Init();
                             Unit caster = this.Civilizations[n].SUnit[0];
-                            if (Utls.IsPointInPlayerScreenRough((double)caster.PositionX, (double)caster.PositionY, caster.main, caster.main.DrawnUserNumber))
+                            if (Utls.IsPointInPlayerScreenRough(caster.PositionX, caster.PositionY, caster.main, caster.main.DrawnUserNumber))
                             {
                                 StaticSound sound = StaticSoundContainer.GetSound("StartSpell", new StaticSoundContainer[2]
                                 {
@@ -1798,9 +1804,9 @@ namespace DorsaNia.Game.Main
                     unit.SetOrder(Order.Type.None);
                     unit.ClearOrder();
                     unit.BeSettedNewOrder = false;
-                    unit.action = Action.Type.None;
+                    unit.action = DorsaNia.Game.Main.Action.Type.None;
                     unit.AIReset();
-                    Event.FrameReset((GameObj)unit);
+                    Event.FrameReset(unit);
                     civ.SNewBuilding = (BuildingCategory)null;
                 }
             }

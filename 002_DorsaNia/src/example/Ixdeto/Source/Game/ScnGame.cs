@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Text;
 using umw;
 using System.IO;

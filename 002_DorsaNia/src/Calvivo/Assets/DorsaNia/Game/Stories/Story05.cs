@@ -3,7 +3,6 @@ using System.Linq;
 using umw;
 using System.Collections;
 using System.Collections.Generic;
-using Ethanol.IO;
 using DorsaNia.Game.Main;
 
 namespace DorsaNia.Game.Stories
@@ -408,7 +407,7 @@ namespace DorsaNia.Game.Stories
         {
             base.OnVanish();
             int winner = 0;
-            if (Main.IsGameOver(out winner))
+            if (Main.IsGameOver(ref winner))
             {
                 if (Main.Civilizations[0].team == winner)
                 {

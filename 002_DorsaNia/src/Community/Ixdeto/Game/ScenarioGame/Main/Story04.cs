@@ -308,7 +308,7 @@ namespace DorsaNia.Game.Stories
 			{
 				//すべての文明に対してLivingDead（滅亡中のこと。リセットが解除されるまで蘇らせない）
 				//とNeverGiveup（滅びないことを確認）を繰り返し設定する
-				if (Main.Civilizations[0].State != SimulatingState.InState)
+				if (Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
 				{
 					foreach (var civ in Main.Civilizations.Skip(1))
 					{
@@ -433,7 +433,7 @@ namespace DorsaNia.Game.Stories
 		{
 			base.OnVanish();
 			int winTeamId = 0;
-			if (Main.IsGameOver(out winTeamId) && Main.Civilizations[0].team == winTeamId)
+			if (Main.IsGameOver(ref winTeamId) && Main.Civilizations[0].team == winTeamId)
 			{
 				SaveData.StageCleared[3] = true;
 				SaveData.Save();

@@ -5,12 +5,10 @@ using umw;
 using ConfigDLL;
 using DorsaNia.Game.Main;
 using System.Xml;
-using DorsaNia.Game.Main.Resource;
 
 using System.Windows.Forms;
 using NetMatchingClient;
-using DorsaNia.Game.Main.Procedure;
-using DorsaNia.Game.Main.Entity;
+using Core = NetMatchingClient.Core;
 using System.Security.Cryptography;
 using System.IO;
 using System.Drawing.Imaging;

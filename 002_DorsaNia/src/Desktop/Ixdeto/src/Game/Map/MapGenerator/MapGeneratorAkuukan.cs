@@ -1,7 +1,5 @@
 using System;
-using DorsaNia.ModuleLib;
 using umw;
-using DorsaNia.Core;
 
 namespace DorsaNia.Game.Main
 {

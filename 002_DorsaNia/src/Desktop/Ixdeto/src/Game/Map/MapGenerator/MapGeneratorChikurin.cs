@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using DorsaNia.ModuleLib;
 using umw;
-using DorsaNia.Core;
 
 namespace DorsaNia.Game.Main
 {
@@ -213,7 +211,7 @@ namespace DorsaNia.Game.Main
             for (int i = 0; i < civ.Length; i++)
             {
                 ApplyToCircle(castles[i], 11, tiles, a => { a.IsUserArea = true; });
-                if (AddBuilding(castles[i].X - 1, castles[i].Y - 1, BuildingType.Castle, civ[i], tiles) == false) { throw new Exception(); }
+                if (AddBuilding(castles[i].X - 1, castles[i].Y - 1, BuildingType.HomeCenter, civ[i], tiles) == false) { throw new Exception(); }
             }
 
 
