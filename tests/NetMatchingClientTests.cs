@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection("NetMatchingClient")]
 	public class NetMatchingClientTests
 	{
 		[Fact]

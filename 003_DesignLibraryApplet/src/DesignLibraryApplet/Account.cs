@@ -187,7 +187,7 @@ namespace NetMatchingClient
 
                 // wait until ok or 4s.
                 DateTime before = DateTime.Now;
-                while (thread.ThreadState == ThreadState.Running ||
+                while (thread.IsAlive ||
                        timeout == true)
                 {
                     Thread.Sleep(1);
@@ -319,7 +319,7 @@ namespace NetMatchingClient
 
                 // wait until ok or 4s.
                 DateTime before = DateTime.Now;
-                while (thread.ThreadState == ThreadState.Running ||
+                while (thread.IsAlive ||
                        timeout == true)
                 {
                     Thread.Sleep(1);
