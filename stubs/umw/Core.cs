@@ -49,6 +49,9 @@ namespace umw
 				backBuffer = new SD.Bitmap(windowSize.X, windowSize.Y, PixelFormat.Format32bppPArgb);
 				window = new Window(windowTitle, windowSize);
 				window.Show();
+				// as under the DirectX engine, no WinForms context: BackgroundWorker completions run on the pool (ActMap waits for them)
+				WindowsFormsSynchronizationContext.AutoInstall = false;
+				SynchronizationContext.SetSynchronizationContext(null);
 				return true;
 			}
 			catch (Exception)
@@ -119,6 +122,7 @@ namespace umw
 				s.OnStart();
 			}
 			var order = scenes.OrderBy(s => s.Priority).ThenBy(s => s.order).ToArray();
+			foreach (var s in order) s.FrameSync();
 			foreach (var s in order) s.FrameUpdate();
 			foreach (var s in order) if (s.IsShown) s.FrameDraw();
 			foreach (var s in order) s.FrameEnd();

@@ -6,9 +6,10 @@ using System.Linq;
 namespace umw
 {
 	/// <summary>
-	/// A frame of a scene: OnStart when it joins, OnFirstSync and OnFirstUpdate in its first frame, then (while IsUpdated)
-	/// OnUpdateSync, OnUpdating, the actors and the events (a paused scene only starts its new actors); later OnDraw and the
-	/// actors' drawing (while IsShown); then OnUpdated and OnUpdateEndSync. After BeVanished: OnVanish, the actors' OnDestruct, OnDestruct.
+	/// A frame of a scene: OnStart when it joins. Sync phase, for all scenes first: OnFirstSync in its first frame, then
+	/// OnUpdateSync (while IsUpdated). Update phase: OnFirstUpdate in the first frame, then (while IsUpdated) OnUpdating, the
+	/// actors and the events (a paused scene only starts its new actors); later OnDraw and the actors' drawing (while IsShown);
+	/// then OnUpdated and OnUpdateEndSync. After BeVanished: OnVanish, the actors' OnDestruct, OnDestruct.
 	/// </summary>
 	public class Scene2D
 	{
@@ -78,20 +79,22 @@ namespace umw
 			GraphicsManager.QueueText(this, drawingPriority, position, centerOffset, centerPosition, text, fontSize, color, font);
 		}
 
+		/// <summary>The sync phase, run for every scene before any scene's update phase.</summary>
+		internal void FrameSync()
+		{
+			if (!hasStarted) OnFirstSync();
+			if (IsUpdated) OnUpdateSync();
+		}
+
 		internal void FrameUpdate()
 		{
 			if (!hasStarted)
 			{
 				hasStarted = true;
-				OnFirstSync();
 				OnFirstUpdate();
 			}
 			bool updates = IsUpdated;
-			if (updates)
-			{
-				OnUpdateSync();
-				OnUpdating();
-			}
+			if (updates) OnUpdating();
 			foreach (var a in actors.OrderBy(a => a.Priority).ToArray()) a.FrameUpdate(updates);
 			if (!updates) return;
 			foreach (var e in events.ToArray())
