@@ -34,8 +34,8 @@ namespace umw
 	public enum KeyState
 	{
 		None = 0,
-		Push = 1, Clicked = Push,
-		Down = 2, Pushed = Down, DOWN = Down, Pressing = Down, PRESSED = Down, Hold = Down,
+		Push = 1, Clicked = Push, DOWN = Push,
+		Down = 2, Pushed = Down, Pressing = Down, PRESSED = Down, Hold = Down,
 		Pull = 3,
 	}
 
@@ -43,8 +43,8 @@ namespace umw
 	public enum MouseState
 	{
 		None = 0, Free = None,
-		Push = 1, Press = Push, PRESSED = Push, FirstPressed = Push,
-		Down = 2, DOWN = Down,
+		Push = 1, Press = Push, DOWN = Push, FirstPressed = Push,
+		Down = 2, PRESSED = Down,
 		Up = 3, Release = Up,
 	}
 

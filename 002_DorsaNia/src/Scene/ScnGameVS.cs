@@ -345,7 +345,7 @@ namespace DorsaNia.Game
                     return;
                 }
                 isPushed = true;
-                ChangePause();
+                AddEvent(s => Scene2DEventState.Vanish, s => { ChangePause(); return false; }); // このフレームの更新の後に止める (記録した入力を捨てない)
             }
         }
         void ChangePlaying()

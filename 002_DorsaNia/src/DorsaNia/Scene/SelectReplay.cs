@@ -238,7 +238,8 @@ namespace DorsaNia.Scene {
 
         public override void OnUpdated() {
             if (replayUserNum >= 0 && Game.ReplayData.Load(ret_path)) {
-                toNext(new GameVSReplay(replayUserNum)); 
+                toNext(new GameVSReplay(replayUserNum));
+                replayUserNum = -1; // 読み込みと切り替えは一度だけ
             }
         }
 

@@ -187,7 +187,7 @@ namespace DorsaNia.Game
             {
                 if (isPushed) return;
                 isPushed = true;
-                ChangePause();
+                AddEvent(s => Scene2DEventState.Vanish, s => { ChangePause(); return false; }); // このフレームの更新の後に止める (再生した入力を捨てない)
             }
         }
 
