@@ -13,6 +13,11 @@ using Xunit;
 
 namespace Tests
 {
+	/// The game's statics (GameSelectModel, the scenes, Collision2D's manager): alone, not beside other tests.
+	[CollectionDefinition("Replay", DisableParallelization = true)]
+	public class ReplayCollection { }
+
+	[Collection("Replay")]
 	public class ReplayTests
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
