@@ -17,7 +17,7 @@ namespace umw
 		static SD.Bitmap backBuffer;
 		static bool closed;
 		static readonly List<Scene2D> scenes = new List<Scene2D>(), added = new List<Scene2D>();
-		static long sceneCount, drawCount, nextFrame, fpsStart;
+		static long sceneCount, drawCount, nextFrame, fpsStart, lastPresent;
 		static int frames;
 		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static readonly List<DrawCall> drawCalls = new List<DrawCall>();
@@ -36,7 +36,8 @@ namespace umw
 		public static float FPS { get; private set; }
 		/// <summary>When false the frame runs but is not painted.</summary>
 		public static bool IsRendering { get; set; }
-		public static bool IsWindowActive { get { return window != null && Form.ActiveForm == window; } }
+		/// <summary>Active, or has the keyboard focus (an X server without a window manager activates no form).</summary>
+		public static bool IsWindowActive { get { return window != null && (Form.ActiveForm == window || window.ContainsFocus); } }
 		public static bool IsWindowMoving { get { return window != null && window.Moving; } }
 		public static IntPtr WindowHandle { get { return window != null ? window.Handle : IntPtr.Zero; } }
 
@@ -105,7 +106,8 @@ namespace umw
 			Keyborad.NextFrame();
 			Mouse.NextFrame();
 			RunFrame();
-			if (window != null && !closed && IsRendering) Present();
+			// above 60 frames a second (fast forward) the frames run and about 30 a second are painted
+			if (window != null && !closed && IsRendering && (TargetFPS <= 60 || Milliseconds - lastPresent >= 33)) Present();
 			lock (drawCalls) drawCalls.Clear();
 			if (window != null) Pace();
 			return !closed;
@@ -160,6 +162,7 @@ namespace umw
 				}
 			}
 			using (var g = window.CreateGraphics()) window.Blit(g);
+			lastPresent = Milliseconds;
 		}
 
 		static void Pace()
