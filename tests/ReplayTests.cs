@@ -58,25 +58,9 @@ namespace Tests
 			var before = Directory.GetFiles("replay/", "*.rpy", SearchOption.AllDirectories);
 
 			// 1. a game against the computer with "save replay" on, as GameSelectOffline starts it
-			new GameSelectOffline();
+			var select = new GameSelectOffline();
 			GameSelectModel.SaveReplay = true;
-			Assert.True(GameSelectModel.SetRandomValues());
-			ParamaterForInitializeGame.Civ_DirectoryName.Clear();
-			ParamaterForInitializeGame.PlayerTeamList.Clear();
-			ParamaterForInitializeGame.PlayerNameList.Clear();
-			for (int i = 0; i < GameSelectModel.PlayerMax; i++)
-			{
-				ParamaterForInitializeGame.Civ_DirectoryName.Add(SystemData.Civ_DirectoryBase[GameSelectModel.PlayerCiv[i]]);
-				ParamaterForInitializeGame.PlayerNameList.Add(GameSelectModel.PlayerNames[i]);
-				ParamaterForInitializeGame.PlayerTeamList.Add(GameSelectModel.PlayerTeam[i] + 1);
-			}
-			ParamaterForInitializeGame.MapType = GameSelectModel.Map;
-			ParamaterForInitializeGame.MapSize = GameSelectModel.MapSize;
-			ParamaterForInitializeGame.GameLevel = (AILevel)GameSelectModel.Level;
-			ParamaterForInitializeGame.Rule = GameSelectModel.Rule;
-			ParamaterForInitializeGame.LimitTime = GameSelectModel.LimitTime;
-			ParamaterForInitializeGame.RandomSeed = GameSelectModel.RandomSeed;
-			ParamaterForInitializeGame.MapRandomSeed = GameSelectModel.MapRandomSeed;
+			typeof(GameSelectOffline).GetMethod("OnGoToBattle", Any).Invoke(select, null); // seeds, civilizations, teams
 			var vs = new GameVSOffline();
 			Core.AddScene(vs);
 			for (int i = 0; i < 2000 && (Game(vs) == null || Game(vs).NowLoading); i++) Core.DoEvent();
