@@ -36,7 +36,7 @@ namespace umw
 		public static float FPS { get; private set; }
 		/// <summary>When false the frame runs but is not painted.</summary>
 		public static bool IsRendering { get; set; }
-		public static bool IsWindowActive { get { return window != null && Form.ActiveForm == window; } }
+		public static bool IsWindowActive { get; private set; }
 		public static bool IsWindowMoving { get { return window != null && window.Moving; } }
 		public static IntPtr WindowHandle { get { return window != null ? window.Handle : IntPtr.Zero; } }
 
@@ -101,6 +101,7 @@ namespace umw
 		public static bool DoEvent()
 		{
 			if (window != null) Application.DoEvents();
+			IsWindowActive = window != null && Form.ActiveForm == window;   // once a frame (asking X is slow)
 			if (closed) return false;
 			Keyborad.NextFrame();
 			Mouse.NextFrame();

@@ -108,10 +108,12 @@ namespace umw
 		UpperCenter = 1, TopCenter = UpperCenter,
 		UpperRight = 2,
 		Left = 3,
-		Center = 4, CENTER = Center, CenterCenter = Center, Middle = Center, MiddleCenter = Center,
+		Center = 4, CENTER = Center, CenterCenter = Center,
 		BottomLeft = 5,
 		BottomRight = 6,
 		CenterBottom = 7, DownCenter = CenterBottom,
+		/// <summary>The centre is the centerOffset, measured from the upper left (ActSprite's animation CenterX/Y, Human's message box).</summary>
+		Middle = 8, MiddleCenter = Middle,
 	}
 
 	/// <summary>Curve at the start of a tween (the stand-in eases linearly).</summary>

@@ -1,7 +1,7 @@
 # コンピュータの共通AI。Config.xml の CommonAI*Path で一度だけ実行され、
 # AI<Level>.py が毎秒 play(レベル 0-4) を呼ぶ。採取の割り振りと攻撃の進め方は ComAI が行う。
 def play(level):
-    civ.SetResourcePercent(40, 35, 25, 0)
+    civ.SetResourcePercent(55, 25, 20, 0)
     if civ.PopulationRoom() <= 2:
         civ.Build("家")
     if civ.UnitTypeCount("農民") < 6 + 3 * level:
@@ -16,5 +16,5 @@ def play(level):
         civ.Study("鍛錬")
     civ.MakeUnit("赤の兵")
     civ.MakeUnit("青の兵")
-    if civ.UnitAttackerCount() >= 3 + 2 * level and civ.time > 300 - 50 * level:
+    if level >= 1 and civ.UnitAttackerCount() >= 3 + 2 * level and civ.time > 300 - 50 * level:   # 練習: 攻撃してこない
         civ.Attack()

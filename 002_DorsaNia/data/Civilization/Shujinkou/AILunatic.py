@@ -1,1 +1,2 @@
+civ.CheatResource(20, 10, 10, 0)
 play(4)
