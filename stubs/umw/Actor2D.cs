@@ -97,16 +97,19 @@ namespace umw
 			DrawText(position, centerOffset, centerPosition, text, fontSize, color, font, drawingPriority);
 		}
 
+		/// <summary>Starts the actor in its scene's sync phase (one added during the update phase starts at the next frame).</summary>
+		internal void Begin()
+		{
+			if (hasStarted || vanishing) return;
+			hasStarted = true;
+			OnStart();
+			OnFirstSync();
+			if (FirstSync != null) FirstSync(this);
+		}
+
 		internal void FrameUpdate(bool sceneUpdates)
 		{
-			if (vanishing) return;
-			if (!hasStarted)
-			{
-				hasStarted = true;
-				OnStart();
-				OnFirstSync();
-				if (FirstSync != null) FirstSync(this);
-			}
+			if (vanishing || !hasStarted) return;
 			if (sceneUpdates && IsUpdated)
 			{
 				OnUpdateSync();

@@ -105,13 +105,13 @@ namespace umw
 	public static class Keyborad
 	{
 		const int DoubleClickMilliseconds = 500;
-		static readonly bool[] raw = new bool[256], latched = new bool[256], was = new bool[256], doubled = new bool[256];
+		static readonly bool[] raw = new bool[256], latched = new bool[256], was = new bool[256], held = new bool[256], doubled = new bool[256];
 		static readonly KeyState[] states = new KeyState[256];
 		static readonly long[] lastPush = new long[256];
 		static readonly Dictionary<Keys, KeyCode> codes = new Dictionary<Keys, KeyCode>
 		{
 			{ Keys.Escape, KeyCode.ESCAPE }, { Keys.Back, KeyCode.BACK }, { Keys.Return, KeyCode.RETURN }, { Keys.Space, KeyCode.SPACE },
-			{ Keys.F1, KeyCode.F1 }, { Keys.Oem1, KeyCode.SEMICOLON },
+			{ Keys.F1, KeyCode.F1 }, { Keys.Oem1, KeyCode.SEMICOLON }, { Keys.Oem7, KeyCode.COLON }, // keys by place, as DirectInput: JIS ':' sits where US has '\''
 			{ Keys.ControlKey, KeyCode.LCONTROL }, { Keys.LControlKey, KeyCode.LCONTROL }, { Keys.RControlKey, KeyCode.RCONTROL },
 			{ Keys.ShiftKey, KeyCode.LSHIFT }, { Keys.LShiftKey, KeyCode.LSHIFT }, { Keys.RShiftKey, KeyCode.RSHIFT },
 			{ Keys.Menu, KeyCode.LMENU }, { Keys.LMenu, KeyCode.LMENU }, { Keys.RMenu, KeyCode.RMENU },
@@ -155,7 +155,9 @@ namespace umw
 			long now = Core.Milliseconds;
 			for (int i = 0; i < states.Length; i++)
 			{
-				states[i] = (KeyState)Step(ref was[i], raw[i], ref latched[i]);
+				// a pushed key is down for the next frame too, however short the press (Push, Down, Pull), as a typed key is
+				states[i] = (KeyState)Step(ref was[i], raw[i] || held[i], ref latched[i]);
+				held[i] = states[i] == KeyState.Push;
 				doubled[i] = false;
 				if (states[i] != KeyState.Push) continue;
 				doubled[i] = lastPush[i] != 0 && now - lastPush[i] <= DoubleClickMilliseconds;

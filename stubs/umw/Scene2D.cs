@@ -8,7 +8,7 @@ namespace umw
 	/// <summary>
 	/// A frame of a scene: OnStart when it joins. Sync phase, for all scenes first: OnFirstSync in its first frame, then
 	/// OnUpdateSync (while IsUpdated). Update phase: OnFirstUpdate in the first frame, then (while IsUpdated) OnUpdating, the
-	/// actors and the events (a paused scene only starts its new actors); later OnDraw and the actors' drawing (while IsShown);
+	/// actors and the events (actors start in the sync phase: one added during the update phase starts at the next frame); later OnDraw and the actors' drawing (while IsShown);
 	/// then OnUpdated and OnUpdateEndSync. After BeVanished: OnVanish, the actors' OnDestruct, OnDestruct.
 	/// </summary>
 	public class Scene2D
@@ -84,6 +84,7 @@ namespace umw
 		{
 			if (!hasStarted) OnFirstSync();
 			if (IsUpdated) OnUpdateSync();
+			foreach (var a in actors.ToArray()) a.Begin();
 		}
 
 		internal void FrameUpdate()
