@@ -51,7 +51,7 @@ namespace umw
 	public static class Mouse
 	{
 		const int DoubleClickMilliseconds = 500;
-		static readonly bool[] raw = new bool[3], latched = new bool[3], was = new bool[3];
+		static readonly bool[] raw = new bool[3], latched = new bool[3], was = new bool[3], held = new bool[3];
 		static readonly MouseState[] states = new MouseState[3];
 		static int x, y, wheel;
 		static long lastLeftPush;
@@ -87,7 +87,11 @@ namespace umw
 		internal static void NextFrame()
 		{
 			Position = new Point2D(x, y);
-			for (int i = 0; i < 3; i++) states[i] = (MouseState)Keyborad.Step(ref was[i], raw[i], ref latched[i]);
+			for (int i = 0; i < 3; i++)
+			{
+				states[i] = (MouseState)Keyborad.Step(ref was[i], raw[i] || held[i], ref latched[i]);
+				held[i] = states[i] == MouseState.Push; // down for the next frame too, as a clicked button is
+			}
 			DoubleClickedLeft = false;
 			if (states[0] == MouseState.Push)
 			{
