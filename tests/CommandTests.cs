@@ -23,7 +23,6 @@ namespace Tests
 		{
 			public ScnGameVS Game;
 			protected override ScnGameVS CreateScnVS(DorsaNia.Game.InitializeData data, int userNum) { return Game = base.CreateScnVS(data, userNum); }
-			public override void OnVanish() { }   // no title screen after the test
 		}
 
 		/// Stands in for the mouse and keys: the messages of the coming frames, then none.
@@ -40,6 +39,7 @@ namespace Tests
 
 		public CommandTests()
 		{
+			ClearScenes();
 			GameData.Load();
 			ScriptManager.Initialize();
 			SaveConfig.Load();
@@ -69,10 +69,21 @@ namespace Tests
 
 		public void Dispose()
 		{
-			vs.Game.BeVanished();
-			vs.BeVanished();
-			for (int i = 0; i < 3; i++)
+			ClearScenes();
+		}
+
+		/// Ends every scene, this match's or one that another test left (one match at a time: Collision2D's manager is static).
+		static void ClearScenes()
+		{
+			var any = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			var scenes = (List<umw.Scene2D>)typeof(umw.Core).GetField("scenes", any).GetValue(null);
+			var added = (List<umw.Scene2D>)typeof(umw.Core).GetField("added", any).GetValue(null);
+			for (int i = 0; i < 5 && (scenes.Count > 0 || added.Count > 0); i++)
+			{
+				added.Clear();   // a match's end starts Title
+				foreach (var s in scenes) s.BeVanished();
 				umw.Core.DoEvent();
+			}
 		}
 
 		static UserMessage Msg(Type type, params int[] ids)
