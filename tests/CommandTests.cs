@@ -39,7 +39,6 @@ namespace Tests
 
 		public CommandTests()
 		{
-			ClearScenes();
 			GameData.Load();
 			ScriptManager.Initialize();
 			SaveConfig.Load();
@@ -69,21 +68,7 @@ namespace Tests
 
 		public void Dispose()
 		{
-			ClearScenes();
-		}
-
-		/// Ends every scene, this match's or one that another test left (one match at a time: Collision2D's manager is static).
-		static void ClearScenes()
-		{
-			var any = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-			var scenes = (List<umw.Scene2D>)typeof(umw.Core).GetField("scenes", any).GetValue(null);
-			var added = (List<umw.Scene2D>)typeof(umw.Core).GetField("added", any).GetValue(null);
-			for (int i = 0; i < 5 && (scenes.Count > 0 || added.Count > 0); i++)
-			{
-				added.Clear();   // a match's end starts Title
-				foreach (var s in scenes) s.BeVanished();
-				umw.Core.DoEvent();
-			}
+			GameData.EndScenes();
 		}
 
 		static UserMessage Msg(Type type, params int[] ids)
