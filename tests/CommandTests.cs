@@ -40,7 +40,7 @@ namespace Tests
 		public CommandTests()
 		{
 			GameData.Load();
-			ScriptManager.Initialize();
+			if (ScriptManager.Engine == null) ScriptManager.Initialize();
 			SaveConfig.Load();
 			GameSelectModel.Reset(GameMode.Offline);
 			GameSelectModel.SaveReplay = false;
