@@ -192,8 +192,8 @@ namespace DorsaNia.Game
 					{
 						if (this is DorsaNia.Game.Main.Unit)
 						{
-							scnWrite.DrawRectangle(Position, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
-							scnTranslucent.DrawRectangle(Position, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+							scnWrite.DrawRectangle(Position, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+							scnTranslucent.DrawRectangle(Position, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
 						}
 						else if (this is DorsaNia.Game.Main.Building && (this as DorsaNia.Game.Main.Building).Category.pass < 2 && (this as DorsaNia.Game.Main.Building).IsCompleted() || (this is DorsaNia.Game.Main.Obstacle || this is DorsaNia.Game.Main.Resource))
 						{
@@ -202,22 +202,22 @@ namespace DorsaNia.Game
 								colors_t[kk] = colors[0][kk];
 								colors_t[kk].A *= 0.5f;
 							}
-							scnTranslucent.DrawRectangle(Position, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors_t, this.alphaBlends[j], this.drawingPriorities[j]);
-							scnObstacles.DrawRectangle(Position, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+							scnTranslucent.DrawRectangle(Position, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors_t, this.alphaBlends[j], this.drawingPriorities[j]);
+							scnObstacles.DrawRectangle(Position, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
 						 }
 						else if (this.drawingPriorities[j] > 1177)
 						{
-							scnSky.DrawRectangle(Position, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+							scnSky.DrawRectangle(Position, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
 						}
 						else
 						{
-							base.DrawRectangle(Vector2D.Zero, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+							base.DrawRectangle(Vector2D.Zero, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
 						}
 					}
 					else
 					{
 						Debug.Assert(j == 1);
-						base.DrawRectangle(Vector2D.Zero, this.center[j], CenterPosition.UpperLeft, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
+						base.DrawRectangle(Vector2D.Zero, this.center[j], CenterPosition.Middle, angle, Scale, this.srcs[j], this.textures[j], this.colors[j], this.alphaBlends[j], this.drawingPriorities[j]);
 					}
 				}
 			}
