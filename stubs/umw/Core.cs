@@ -36,8 +36,7 @@ namespace umw
 		public static float FPS { get; private set; }
 		/// <summary>When false the frame runs but is not painted.</summary>
 		public static bool IsRendering { get; set; }
-		/// <summary>Active, or has the keyboard focus (an X server without a window manager activates no form).</summary>
-		public static bool IsWindowActive { get { return window != null && (Form.ActiveForm == window || window.ContainsFocus); } }
+		public static bool IsWindowActive { get; private set; }
 		public static bool IsWindowMoving { get { return window != null && window.Moving; } }
 		public static IntPtr WindowHandle { get { return window != null ? window.Handle : IntPtr.Zero; } }
 
@@ -102,6 +101,8 @@ namespace umw
 		public static bool DoEvent()
 		{
 			if (window != null) Application.DoEvents();
+			// once a frame (asking X is slow); the focus too: an X server without a window manager activates no form
+			IsWindowActive = window != null && (Form.ActiveForm == window || window.ContainsFocus);
 			if (closed) return false;
 			Keyborad.NextFrame();
 			Mouse.NextFrame();
