@@ -76,7 +76,7 @@ namespace DorsaNia.Scene {
 
 
             //画面スクロール
-            if (isFreeFocusMode) {
+            if (isFreeFocusMode || !GameSelectModel.PlayerIsHuman[game.Main.DrawnUserNumber]) { // COM の視点は記録されない
                 int mouseX = Mouse.Position.X;
                 int mouseY = Mouse.Position.Y;
                 game.DrawnUser.ScrollWindow(game.Main.DrawnUserNumber, game.Main, mouseX, mouseY);

@@ -190,8 +190,6 @@ namespace DorsaNia.Game.User
         public override UserMessage Update(int n, GameMain g, ScnGame G)
         {
             this.message.Reset();
-            this.message.ScreenX = AllScreenX; // Human と同じく視点も送る (リプレイで COM を見るとき)
-            this.message.ScreenY = AllScreenY;
             if (this.ai != null)
             {
                 this.ai.Update(this.message);
