@@ -113,12 +113,8 @@ namespace umw
 				}
 				else if (texture.Image == null)
 				{
-					using (var pen = new SD.Pen(ToSD(color)))
-					using (var brush = new SD.SolidBrush(ToSD(color)))
-					{
-						g.DrawRectangle(pen, dest.X, dest.Y, Math.Max(0, dest.Width - 1), Math.Max(0, dest.Height - 1));
-						g.DrawString(texture.Name, SystemFont(10), brush, dest);
-					}
+					using (var attributes = Tint(color))
+						g.DrawImage(texture.Outline(), SD.Rectangle.Round(dest), 0, 0, texture.Size.X, texture.Size.Y, SD.GraphicsUnit.Pixel, attributes);
 				}
 				else
 				{
@@ -198,6 +194,21 @@ namespace umw
 		}
 
 		public Point2D Size { get; private set; }
+
+		SD.Bitmap outline;
+
+		/// <summary>A placeholder's picture, drawn once: a white outline with the file name.</summary>
+		internal SD.Bitmap Outline()
+		{
+			if (outline != null) return outline;
+			var bitmap = new SD.Bitmap(Size.X, Size.Y, PixelFormat.Format32bppArgb);
+			using (var g = SD.Graphics.FromImage(bitmap))
+			{
+				g.DrawRectangle(SD.Pens.White, 0, 0, Size.X - 1, Size.Y - 1);
+				g.DrawString(Name, GraphicsManager.SystemFont(10), SD.Brushes.White, new SD.RectangleF(0, 0, Size.X, Size.Y));
+			}
+			return outline = bitmap;
+		}
 
 		/// <summary>Gives the pixels to write; false for a placeholder.</summary>
 		public bool Lock(ref TextureLockInfo info)
