@@ -46,7 +46,7 @@ namespace DorsaNia.Game.Main
 			if (civ.State != State.Normal || civ.IsLivingDead) return;
 
 			RScope.SetVariable("units", main.m_UnitManager.Units.Count(u => u.pnum == civ.pnum && u.Alives()));
-			RScope.SetVariable("buildings", main.m_BuildingManager.Buildings.Count(b => b.pnum == civ.pnum && b.Alives()));
+			RScope.SetVariable("buildings", main.m_BuildingManager.Buildings.Count(b => b.pnum == civ.pnum && b.Alives() && b.Category.type != BuildingType.Wall));	// 塀だけでは生き残らない (ストーリーの CheckAlive)
 			RScope.SetVariable("alive", true);
 			RCode.Execute(RScope);
 			if ((bool)RScope.GetVariable("alive")) return;
