@@ -179,6 +179,50 @@ namespace DorsaNia.Game.Stories
             GameSetting.WorkSpeed = 1;
         }
 
+        protected override IEnumerable GetUpdateMethod()
+        {
+            this.StartTalking();
+            this.Conversation1();
+            this.Conversation2();
+            while (this.UpdateTalking()) yield return null;
+            this.EndTalking();
+            ResourceSound.GetStreamSound("Story3").FadeOut(2);
+            this.SetAim("目的：敵本拠の撃破");
+            ResourceSound.Battle_BGM.FadeIn(2, 1);
+            ResourceSound.Battle_BGM.Play(-1);
+
+            // 本拠を落としたら勝ち
+            while (this.Main.m_BuildingManager.Buildings.Any(a => a.pnum == 1 && a.Alives() && a.Category.type == BuildingType.HomeCenter))
+            {
+                if (this.Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
+                {
+                    foreach (var item in this.Main.Civilizations.Skip(1))
+                    {
+                        item.AI.NeverGiveup = false;
+                        item.IsLivingDead = false;
+                        item.Rule.CheckAlive();
+                    }
+                }
+                yield return null;
+            }
+
+            this.SetAim("");
+            this.Main.Civilizations[0].IsLivingDead = true;
+            this.StartTalking();
+            this.Conversation6();
+            while (this.UpdateTalking()) yield return null;
+            this.EndTalking();
+            this.isWin = true;
+            foreach (var item in this.Main.Civilizations.Skip(1))
+            {
+                item.IsLivingDead = false;
+                item.Rule.CheckAlive();
+                item.AI.NeverGiveup = false;
+                item.Suicied(this.Main);
+            }
+            while (true) yield return null;
+        }
+
         public override void OnVanish()
         {
             base.OnVanish();
@@ -186,6 +230,10 @@ namespace DorsaNia.Game.Stories
             if (!this.isWin)
             {
                 Core.AddScene(new Scene.SelectStory());
+            }
+            else
+            {
+                Core.AddScene(new Scene.ScnED());
             }
         }
 
