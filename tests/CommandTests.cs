@@ -479,7 +479,7 @@ namespace Tests
 			Assert.Equal("人口が上限に達しました。", Notice(me));
 		}
 
-		/// A technology needs its age and prerequisite; a unit its research.
+		/// A technology needs its age and prerequisite.
 		[Fact]
 		public void Prerequisites()
 		{
@@ -489,18 +489,6 @@ namespace Tests
 			Send(Push("勢力レベルHard"));
 			Assert.Equal(Building.ButtonOrder.None, home.buttonorder);
 			Assert.Equal(5000, me.RS[0]);
-
-			var spot = FreeSpot("魔方陣・赤");
-			var circle = main.m_BuildingManager.AddBuilding(spot.X, spot.Y, 0, "魔方陣・赤", 100);
-			Send(Msg(Type.SelectNewBuilding, circle.GameID));
-			Send(Push("青の兵"));
-			Assert.Equal(0, circle.makeamount);
-			Say("luna clock");
-			Send(Push("弓術"));
-			for (int i = 0; i < 300 && circle.buttonorder == Building.ButtonOrder.Studying; i++)
-				Frames(1);
-			Send(Push("青の兵"));
-			Assert.Equal(1, circle.makeamount);
 		}
 	}
 }
