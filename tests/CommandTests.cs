@@ -41,18 +41,9 @@ namespace Tests
 		{
 			GameData.Load();
 			if (ScriptManager.Engine == null) ScriptManager.Initialize();
-			SaveConfig.Load();
-			GameSelectModel.Reset(GameMode.Offline);
+			GameData.SetUpMatch("Player", "Com1", AILevel.Practice);
 			GameSelectModel.SaveReplay = false;
 			GameSelectModel.Cheat = 1;
-			ParamaterForInitializeGame.Civ_DirectoryName = new List<string> { "Shujinkou", "Shujinkou" };
-			ParamaterForInitializeGame.PlayerNameList = new List<string> { "Player", "Com1" };
-			ParamaterForInitializeGame.PlayerTeamList = new List<int> { 1, 2 };
-			ParamaterForInitializeGame.MapType = 0;
-			ParamaterForInitializeGame.MapSize = 0;
-			ParamaterForInitializeGame.GameLevel = AILevel.Practice;
-			ParamaterForInitializeGame.Rule = 0;
-			ParamaterForInitializeGame.LimitTime = 0;
 			ParamaterForInitializeGame.RandomSeed = ParamaterForInitializeGame.MapRandomSeed = 1;
 			umw.Core.AddScene(vs);
 			for (int i = 0; i < 2000 && (vs.Game == null || vs.Game.NowLoading); i++)

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using DorsaNia;
+using DorsaNia.Scene;
 
 namespace Tests
 {
@@ -24,6 +28,32 @@ namespace Tests
 			CommonResource.Initialize();
 			ResourceSound.Initialize();
 			loaded = true;
+		}
+
+		/// An offline match as the select screen sets it up: Shujinkou against Shujinkou, team 1 against team 2,
+		/// the first map type and size, annihilation, no time limit.
+		public static void SetUpMatch(string first, string second, AILevel level)
+		{
+			SaveConfig.Load();
+			GameSelectModel.Reset(GameMode.Offline);
+			ParamaterForInitializeGame.Civ_DirectoryName = new List<string> { "Shujinkou", "Shujinkou" };
+			ParamaterForInitializeGame.PlayerNameList = new List<string> { first, second };
+			ParamaterForInitializeGame.PlayerTeamList = new List<int> { 1, 2 };
+			ParamaterForInitializeGame.MapType = 0;
+			ParamaterForInitializeGame.MapSize = 0;
+			ParamaterForInitializeGame.GameLevel = level;
+			ParamaterForInitializeGame.Rule = 0;        // 殲滅戦
+			ParamaterForInitializeGame.LimitTime = 0;   // なし
+		}
+
+		/// A port on loopback that nothing listens on.
+		public static int FreePort()
+		{
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			return port;
 		}
 
 		/// Ends the scenes that an earlier test left running (one match at a time: Collision2D's manager is static).

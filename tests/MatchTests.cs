@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using DorsaNia;
 using DorsaNia.Game;
@@ -28,16 +27,7 @@ namespace Tests
 		{
 			GameData.Load();
 			ScriptManager.Initialize();
-			SaveConfig.Load();
-			GameSelectModel.Reset(GameMode.Offline);
-			ParamaterForInitializeGame.Civ_DirectoryName = new List<string> { "Shujinkou", "Shujinkou" };
-			ParamaterForInitializeGame.PlayerNameList = new List<string> { "Com1", "Com2" };
-			ParamaterForInitializeGame.PlayerTeamList = new List<int> { 1, 2 };
-			ParamaterForInitializeGame.MapType = 0;
-			ParamaterForInitializeGame.MapSize = 0;
-			ParamaterForInitializeGame.GameLevel = AILevel.Normal;
-			ParamaterForInitializeGame.Rule = 0;        // 殲滅戦
-			ParamaterForInitializeGame.LimitTime = 0;   // なし
+			GameData.SetUpMatch("Com1", "Com2", AILevel.Normal);
 			var match = new ComOnlyMatch();
 			umw.Core.AddScene(match);
 			for (int frames = 0; (match.Game == null || match.Game.NowLoading || !match.Game.Main.IsGameOver()) && frames < 5000; frames++)

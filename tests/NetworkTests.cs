@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using brisarex.Network.MultiPlayer;
@@ -14,10 +12,7 @@ namespace Tests
 		[Fact]
 		public void HostAndClientExchangeFramesAndDisconnect()
 		{
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			int port = GameData.FreePort();
 
 			var server = new Server(port, 2, 3) { VersionID = 2031, Password = "pw", ClientTimeout = 4000, GetInitializeBuffer = id => new byte[] { 7 } };
 			Assert.True(server.Start());

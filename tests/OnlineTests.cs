@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using brisarex.Network.MultiPlayer;
 using DorsaNia;
@@ -19,10 +17,7 @@ namespace Tests
 		[Fact]
 		public void LobbyAndBattleStartOnLoopback()
 		{
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			int port = GameData.FreePort();
 
 			SystemData.MyName = "Host";
 			GameSelectModel.Reset(GameMode.Online);
