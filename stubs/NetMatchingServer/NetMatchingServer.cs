@@ -5,7 +5,8 @@
 // The clients RSA-encrypt their requests to the real server's key, which is not in this tree, so the stand-in cannot
 // read them: it checks their form (one RSA-2048 block in base64), knows a player by the address the request comes
 // from, and keeps accounts and waiting hosts in memory. The port it hands out for a host is its setting (the game's
-// default 10800), since the port the host reports is sealed too. Serial issuance always refuses.
+// default 10800), since the port the host reports is sealed too. The latest version it serves is its setting too (the
+// game's own 2031 by default). Serial issuance always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,18 +23,19 @@ namespace NetMatchingServer
 		class Account { public bool Registered; public int Games, AutoGames; }
 
 		readonly int gamePort;
+		readonly int latestVersion;
 		readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
 		readonly Dictionary<string, DateTime> waiting = new Dictionary<string, DateTime>();	// auto-match hosts: address → last sign of life
 		readonly Dictionary<string, bool> started = new Dictionary<string, bool>();	// started matches: host address → auto-matched
 		int lastMatchId;
 		TcpListener listener;
 
-		public Server(int gamePort = 10800) { this.gamePort = gamePort; }
+		public Server(int gamePort = 10800, int latestVersion = 2031) { this.gamePort = gamePort; this.latestVersion = latestVersion; }
 
-		// mono NetMatchingServer.exe [game port handed out for hosts, default 10800]
+		// mono NetMatchingServer.exe [game port handed out for hosts, default 10800] [latest version, default 2031]
 		public static void Main(string[] args)
 		{
-			new Server(args.Length > 0 ? int.Parse(args[0]) : 10800).Start();
+			new Server(args.Length > 0 ? int.Parse(args[0]) : 10800, args.Length > 1 ? int.Parse(args[1]) : 2031).Start();
 			Console.WriteLine("NetMatchingServer: listening on http://127.0.0.1:80/ (Ctrl+C ends)");
 			Thread.Sleep(Timeout.Infinite);
 		}
@@ -93,7 +95,7 @@ namespace NetMatchingServer
 
 		string Answer(string file, string body, string address, ref string status)
 		{
-			if (file == "VersionProduct.txt") return "2031";	// the current version: no "new version" button
+			if (file == "VersionProduct.txt") return latestVersion.ToString();	// above 2031: the Title's "new version" button
 			if (file == "lounge.php") return "<lounge />";	// no rooms
 			if (file == "issue_serial_interface.php") {
 				status = "403 Forbidden";
