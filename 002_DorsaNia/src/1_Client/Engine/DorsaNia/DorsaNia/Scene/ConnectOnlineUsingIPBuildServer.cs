@@ -271,6 +271,7 @@ namespace DorsaNia.Scene
                     return;
                 }
                 SetButtonEnabled(false);
+                cancelA.Enabled = true;
             };
             AddActor(startA);
 
