@@ -371,6 +371,7 @@ namespace DorsaNia.Game.Main
             int faithMax2 = (int)(civ.Length * 2 / ((civ.Length - 2) / 6.0f + 1) * (size / 120f) * (size / 120f));
             while (faithMax2 > 0)
             {
+                int faithBefore = faithMax2;
                 for (int i = 0; i < 4; i++)
                 {
                     if (i == 1 || i == 2) continue;
@@ -394,11 +395,13 @@ namespace DorsaNia.Game.Main
                         } while (!isAdded);
                     }
                 }
+                if (faithMax2 == faithBefore) break;
             }
 
             int alcMax = (int)(civ.Length * 2 / ((civ.Length - 2) / 6.0f + 1));
             while (alcMax > 0)
             {
+                int alcBefore = alcMax;
                 for (int i = 0; i < 4; i++)
                 {
                     if (i == 1 || i == 2) continue;
@@ -422,6 +425,7 @@ namespace DorsaNia.Game.Main
                         } while (!isAdded);
                     }
                 }
+                if (alcMax == alcBefore) break;
             }
 
             int faithMax3 = (int)(civ.Length * 4 / ((civ.Length - 2) / 6.0f + 1));
