@@ -325,7 +325,7 @@ namespace DorsaNia.Scene
 			};
 			EndTalking();
 
-			ScrollSpeedPerFrame = (float)(staffs.Select(a => a.Size).Sum() + Core.DisplaySize.Y) / (whenBeginEDBGM + EDBGMTime - EndingTextureShowTime - frame);
+			ScrollSpeedPerFrame = (float)(staffs.Select(a => a.Size).Sum() + Core.DisplaySize.Y) / Math.Max(EndingTextureShowTime, whenBeginEDBGM + EDBGMTime - EndingTextureShowTime - frame);
 
 			while (true)
 			{
