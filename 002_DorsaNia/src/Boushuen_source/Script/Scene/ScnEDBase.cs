@@ -294,6 +294,7 @@ namespace DorsaNia.Scene
                 {
                     if (isClickedTalking)
                     {
+                        frame = 0;
                         var popEvent = this.talkingEvent.Dequeue();
                         popEvent();
                     }
