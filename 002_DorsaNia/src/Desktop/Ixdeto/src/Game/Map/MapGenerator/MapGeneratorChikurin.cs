@@ -348,6 +348,7 @@ namespace DorsaNia.Game.Main
 
             while (numberOfBigonyFaith > 0)
             {
+                bool anyCreated = false;
                 for (int i = 1; i < 3; i++)
                 {
                     for (int j = 1; j < 3; j++)
@@ -363,16 +364,19 @@ namespace DorsaNia.Game.Main
                             {
                                 ApplyToCircle(po, 6, tiles, a => { a.Exists = true; });
                                 created = true;
+                                anyCreated = true;
                                 numberOfBigonyFaith--;
                             }
                             failedCount++;
                         } while (created == false);
                     }
                 }
+                if (anyCreated == false) { break; }
             }
 
             while (numberOfWarLandFaith > 0)
             {
+                bool anyCreated = false;
                 for (int i = 1; i < 3; i++)
                 {
                     for (int j = 1; j < 3; j++)
@@ -388,12 +392,14 @@ namespace DorsaNia.Game.Main
                             {
                                 ApplyToCircle(po, 6, tiles, a => { a.Exists = true; });
                                 created = true;
+                                anyCreated = true;
                                 numberOfWarLandFaith--;
                             }
                             failedCount++;
                         } while (created == false);
                     }
                 }
+                if (anyCreated == false) { break; }
             }
 
             int numberOfMiddleLandFaith = (int)(civ.Length * 4 / ((civ.Length - 2) / 6f + 1));
