@@ -78,8 +78,10 @@ namespace DorsaNia.Game.Main {
                                 } else {
                                     scnUI._DrawText(0x17a, 0x1ef, "敵", 1f, 1f, 1f);
                                 }
-                                scnUI._DrawText(0x17a, 0x1d4, g.Civilizations[building.pnum].PlayerName, 1f, 1f, 1f);
-                                scnUI._DrawText(0x17a, 0x1e2, "チーム" + g.Civilizations[building.pnum].team, 1f, 1f, 1f);
+                                if (building.pnum >= 0) {
+                                    scnUI._DrawText(0x17a, 0x1d4, g.Civilizations[building.pnum].PlayerName, 1f, 1f, 1f);
+                                    scnUI._DrawText(0x17a, 0x1e2, "チーム" + g.Civilizations[building.pnum].team, 1f, 1f, 1f);
+                                }
                             }
                             if (g.Civilizations[n].SBuilding.pnum >= 0) {
                                 scnUI._DrawSquare(278f, 468f, 1f, 0, g.Civilizations[building.pnum].mBEM.ButtonEvents[building.Kind.ID].Texture, AlphaBlend.Transparent);
@@ -128,8 +130,10 @@ namespace DorsaNia.Game.Main {
                             if (unit.Kind.v.Shot) {
                                 scnUI._DrawText(0x116, 0x22b, "射程：" + (unit.Range / 0x20), 1f, 1f, 1f);
                             }
-                            scnUI._DrawText(0x17a, 0x1d4, g.Civilizations[unit.pnum].PlayerName, 1f, 1f, 1f);
-                            scnUI._DrawText(0x17a, 0x1e2, "チーム" + g.Civilizations[unit.pnum].team, 1f, 1f, 1f);
+                            if (unit.pnum >= 0) {
+                                scnUI._DrawText(0x17a, 0x1d4, g.Civilizations[unit.pnum].PlayerName, 1f, 1f, 1f);
+                                scnUI._DrawText(0x17a, 0x1e2, "チーム" + g.Civilizations[unit.pnum].team, 1f, 1f, 1f);
+                            }
                         } else {
                             scnUI._DrawText(0x116, 0x1c4, "?", 1f, 1f, 1f);
                         }
