@@ -99,7 +99,7 @@ namespace DorsaNia.Game.Main
 			{
 				var data = element.ChildNodes[j];
 				var localname = data.LocalName;
-				var text = data.ChildNodes.Item(0).Value;
+				var text = data.ChildNodes.Count > 0 ? data.ChildNodes.Item(0).Value : null;
 
 
 				switch (localname)
