@@ -291,12 +291,12 @@ namespace DorsaNia.Game.Main
                                 if (g is Building)
                                 {
                                     ApplyDamage(g, u.pnum, u.ATK * u.Kind.v.AreaDamage, g.DEF, u.Kind.v.bonus, ((Building)g).Category.Tag, ((Building)g).Category.HotKeyName);
-                                    Event.BuildingCover((Building)g, u, c[g.pnum]);
+                                    if (g.pnum >= 0) Event.BuildingCover((Building)g, u, c[g.pnum]);
                                 }
                                 if (g is Unit)
                                 {
                                     ApplyDamage(g, u.pnum, u.ATK * u.Kind.v.AreaDamage, g.DEF, u.Kind.v.bonus, ((Unit)g).Category.Tag, ((Unit)g).Category.HotKeyName);
-                                    Event.Cover((Unit)g, u, c[g.pnum]);
+                                    if (g.pnum >= 0) Event.Cover((Unit)g, u, c[g.pnum]);
                                 }
                             }
                         }
