@@ -280,6 +280,7 @@ namespace DorsaNia.Game.Main
 
 			while (countMagic > 0)
             {
+                Int32 prevMagic = countMagic;
                 for (Int32 dr = 1; dr < 3; dr++)
                 {
                     for (Int32 dc = 1; dc < 3; dc++)
@@ -305,10 +306,13 @@ namespace DorsaNia.Game.Main
                         while (!isSuccessSet);
                     }
                 }
+                if (prevMagic == countMagic)
+                    break;
             }
 
             while (countFaith > 0)
             {
+                Int32 prevFaith = countFaith;
                 for (Int32 dr = 1; dr < 3; dr++)
                 {
                     for (Int32 dc = 1; dc < 3; dc++)
@@ -333,10 +337,13 @@ namespace DorsaNia.Game.Main
                         while (!isSuccessSet);
                     }
                 }
+                if (prevFaith == countFaith)
+                    break;
             }
 
             while (countAlcohol > 0)
             {
+                Int32 prevAlcohol = countAlcohol;
                 for (Int32 dr = 1; dr < 3; dr++)
                 {
                     for (Int32 dc = 1; dc < 3; dc++)
@@ -361,6 +368,8 @@ namespace DorsaNia.Game.Main
                         while (!isSuccessSet);
                     }
                 }
+                if (prevAlcohol == countAlcohol)
+                    break;
             }
 
 			Int32 countObstacle3 = (Int32)(civ.Length * 4 / ((civ.Length - 2) / 8f + 1));
