@@ -781,7 +781,10 @@ namespace DorsaNia.Scene
                         () =>
                         {
                             BeVanished();
-                            parent.StartBuildRoom(roomname.Text, int.Parse(port.Text), Delay, password.Text);
+                            if (!parent.StartBuildRoom(roomname.Text, int.Parse(port.Text), Delay, password.Text))
+                            {
+                                parent.SetButtonEnabled(true);
+                            }
                         };
                     buttonOK.Update +=
                         (a) =>
