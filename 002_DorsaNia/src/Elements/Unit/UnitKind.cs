@@ -188,6 +188,7 @@ namespace DorsaNia.Game.Main
             {
                 XmlNode node = element.ChildNodes[i];
                 string name = node.LocalName;
+                if (!node.HasChildNodes) continue;
                 string value = node.ChildNodes.Item(0).Value;
                 if (name == "Name")
                 {
