@@ -103,6 +103,10 @@ namespace DorsaNia.Game.Main
 			{
 				frame %= a.FrameCount;
 			}
+			else if (a.FrameType == AnimationType.SemiLoop && frame >= a.FrameCount)
+			{
+				frame = a.SemiLoopStart + (frame - a.SemiLoopStart) % (a.FrameCount - a.SemiLoopStart);
+			}
 			else if (frame >= a.FrameCount)
 			{
 				frame = a.FrameCount - 1;
@@ -111,7 +115,7 @@ namespace DorsaNia.Game.Main
 			Scene2D s = scene;
 			if (drawingPriority > 1177) s = scene.ScnSky;
 			s.DrawRectangle(new Vector2D(x - a.CenterX, y - a.CenterY), Vector2D.Zero, CenterPosition.LeftTop, 0, new Vector2D(1, 1),
-				new RectF(a.StartX + a.LengthX * frame, a.StartY + a.LengthY * direction, a.LengthX, a.LengthY), a.Tex,
+				new RectF(a.StartX + a.LengthX * (a.NoDirection ? frame % a.XNumbers : frame), a.StartY + a.LengthY * (a.NoDirection ? frame / a.XNumbers : direction), a.LengthX, a.LengthY), a.Tex,
 				new Color[] { Color.White, Color.White, Color.White, Color.White }, a.AlphaBlend, drawingPriority);
 		}
 	}
