@@ -969,7 +969,7 @@ namespace DorsaNia.Game
 
 		protected void AddBuilding(Int32 x, Int32 y, Int32 pnum, BuildingCategory category)
 		{
-			Main.m_BuildingManager.AddBuilding(x * 32.0f + 64.0f, y * 32.0f + 64.0f, 0, category, 100f);
+			Main.m_BuildingManager.AddBuilding(x * 32.0f + 64.0f, y * 32.0f + 64.0f, Main.Civilizations[pnum].pnum, category, 100f);
 		}
 
 		protected void GiveUp()
