@@ -17,6 +17,7 @@ namespace DorsaNia.Scene
 
     private ButtonActor startBtn;
     private ButtonActor cancelBtn;
+    private bool m_IsLeaving = false;
 
     private ButtonActor readyBtn;
     private ButtonActor cancelreadyBtn;
@@ -142,6 +143,7 @@ namespace DorsaNia.Scene
     private void ToNext(Scene2D s, int n = 0)
     {
       // とりあえずボタンが選択不能にしておく
+      m_IsLeaving = true;
       foreach (ButtonActor btn in AllActors
         .Where(act => act is ButtonActor)
         .Select(act => act as ButtonActor))
@@ -884,7 +886,7 @@ namespace DorsaNia.Scene
 
     private void UpdateButtons()
     {
-      if (IsOnline() && !IsServer())
+      if (IsOnline() && !IsServer() && !m_IsLeaving)
       {
         int myIndex = GetMyIndex();
         if (0 <= myIndex && GameSelectModel.PlayerReady[myIndex])
@@ -929,7 +931,7 @@ namespace DorsaNia.Scene
       if (startBtn != null)
       {
         startBtn.Color = Color.White;
-        startBtn.Enabled = true;
+        startBtn.Enabled = !m_IsLeaving;
         if (ScrollCount<-200)
         {
           ScrollCount = 800;
