@@ -260,7 +260,7 @@ namespace DorsaNia.Game.Main
             }
             order.Units.Add(this);
             this.orders.AddFirst(order);
-            if (this.orders.Count == 1)
+            if (this.orders.Count >= 1)
             {
                 order.AddEngagingUnit(this);
             }
