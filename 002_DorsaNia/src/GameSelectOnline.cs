@@ -104,10 +104,14 @@ namespace DorsaNia.Scene
             {
                 P2P.Update(P2P.BufferType.None, null, 0);
             }
-            while (P2P.State != P2P.TaskState.Battle)
+            while (P2P.State != P2P.TaskState.Battle && P2P.IsConnected())
             {
                 P2P.Update(P2P.BufferType.None, null, 0);
                 Thread.Sleep(1000/60);
+            }
+            if (P2P.State != P2P.TaskState.Battle)
+            {
+                return;
             }
 
             NetMatchingClient.Match.Instance.clearUids();
@@ -121,10 +125,14 @@ namespace DorsaNia.Scene
             {
                 if (GameSelectModel.PlayerIsHuman[i])
                 {
-                    while (NetMatchingClient.Match.Instance.getPlayerUidCount() <= i)
+                    while (NetMatchingClient.Match.Instance.getPlayerUidCount() <= i && P2P.IsConnected())
                     {
                         P2P.Update(P2P.BufferType.None, null, 0);
                         Thread.Sleep(1000 / 60);
+                    }
+                    if (!P2P.IsConnected())
+                    {
+                        return;
                     }
                 }
                 else

@@ -158,6 +158,12 @@ namespace DorsaNia.Scene
         {
           if (s is GameVS)
             OnGoToBattle();
+          if (s is GameVS && IsOnline() && !P2P.IsConnected())
+          {
+            // 開始の交渉中に切断された
+            P2P.Disconnect();
+            s = new Title();
+          }
           Core.AddScene(s);
         }
         BeVanished();
