@@ -154,7 +154,7 @@ namespace DorsaNia
         {
             Encoding encoding = Encoding.UTF8;
             string sourcecode = encoding.GetString(data, 2, data.Length - 2);
-            return CreateFrom(sourcecode, false, string.Empty, null);
+            return CreateFrom(sourcecode, data[1] == 0x01, string.Empty, null);
         }
         public static Code CreateFromString(string sourcecode)
         {
