@@ -152,9 +152,9 @@ namespace DorsaNia.Game.Main
                 int tx = (int)((x - 48) / 32);
                 int ty = (int)((y - 48) / 32);
 
-                for (int j = -1; j <= 1; j++)
+                for (int j = 0; j <= 2; j++)
                 {
-                    for (int k = -1; k <= 1; k++)
+                    for (int k = 0; k <= 2; k++)
                     {
                         if (tx + j >= 0 && ty + k >= 0 && 
                             tx + j < this.scnGame.Main.map.MapSize && ty + k < this.scnGame.Main.map.MapSize)
