@@ -64,7 +64,7 @@ namespace DorsaNia.Game {
                     return diffID;
                 }else
                 if(i == MAX-1) {
-                    i = 0;
+                    i = -1;
                     int count = 0;
                     for(count = 0; count < MAX; count++) this.count[count]--;
                     bool full = true;
