@@ -80,10 +80,11 @@ namespace DorsaNia.Game.Main
             }
             XmlElement data = doc.DocumentElement;
 
-            BulletCategory[] categories = new BulletCategory[data.ChildNodes.Count];
+            XmlNodeList catNodes = data.SelectNodes("*");
+            BulletCategory[] categories = new BulletCategory[catNodes.Count];
             for (int i = 0; i < categories.Length; i++)
             {
-                XmlNode cat = data.ChildNodes[i];
+                XmlNode cat = catNodes[i];
                 if (cat.LocalName != "Category")
                 {
                     return null;
