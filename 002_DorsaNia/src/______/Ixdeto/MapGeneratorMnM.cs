@@ -262,6 +262,7 @@ namespace DorsaNia.Game.Main {
             int midsize = (int)(civ.Length * 2 / ((civ.Length - 2) / 6f + 1));
             int alcsize = (int)(civ.Length * 2 / ((civ.Length - 2) / 6f + 1) * (size / 120f) * (size / 120f));
             while (alcsize > 0) {
+                bool placed = false;
                 for (int i = 1; i < 3; ++i) {
                     for (int j = 1; j < 3; ++j) {
                         int id = i + j * 4;
@@ -275,14 +276,17 @@ namespace DorsaNia.Game.Main {
                             if (AddFaith(p.X, p.Y, ResouceSize.Size2, tiles, false, false, false)) {
                                 ApplyToCircle(p, 6, tiles, (a) => a.Exists = true);
                                 pass = true;
+                                placed = true;
                                 --alcsize;
                             }
                             ++exception;
                         } while (!pass);
                     }
                 }
+                if (!placed) break;
             }
             while (midsize > 0) {
+                bool placed = false;
                 for (int i = 1; i < 3; ++i) {
                     for (int j = 1; j < 3; ++j) {
                         int id = i + j * 4;
@@ -296,12 +300,14 @@ namespace DorsaNia.Game.Main {
                             if (AddAlc(p.X, p.Y, ResouceSize.Size2, tiles, false, false, false)) {
                                 ApplyToCircle(p, 6, tiles, (a) => a.Exists = true);
                                 pass = true;
+                                placed = true;
                                 --midsize;
                             }
                             ++exception;
                         } while (!pass);
                     }
                 }
+                if (!placed) break;
             }
 
             int largecount = (int)(civ.Length * 4 / ((civ.Length - 2) / 6f + 1));
