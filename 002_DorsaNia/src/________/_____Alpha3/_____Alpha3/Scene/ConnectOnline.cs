@@ -72,6 +72,7 @@ namespace DorsaNia.Scene
 			// 背景.
 			{
 				Actor2DSprite a = new Actor2DSprite();
+				a.Texture = background;
 				a.Src = new RectF(0, 0, 800, 600);
 				a.CenterPosition = CenterPosition.CENTER;
 
