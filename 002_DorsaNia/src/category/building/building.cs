@@ -480,7 +480,7 @@ namespace DorsaNia.Game.Main
 
 						( base.Scene as ScnField ).ScnObstacles.DrawRectangle(
 							new Vector2D( Position.X + item.x - anime.CenterX , Position.Y + item.y - anime.CenterY ) , Vector2D.Zero , CenterPosition.CenterCenter , Angle , Scale ,
-							new RectF( anime.StartX + anime.LengthX * i , anime.StartY , anime.LengthX , anime.LengthY ) ,
+							new RectF( anime.StartX + anime.LengthX * i , anime.StartY + anime.LengthY * Dir , anime.LengthX , anime.LengthY ) ,
 							anime.Tex ,
 							new umw.Color[] { col , col , col , col } ,
 							anime.AlphaBlend , 1277
@@ -683,6 +683,8 @@ namespace DorsaNia.Game.Main
 			for ( int i = 0; i < element.ChildNodes.Count; i++ )
 			{
 				System.Xml.XmlNode node = element.ChildNodes[i];
+				if ( node.ChildNodes.Count == 0 )
+					continue;
 				string str = node.LocalName;
 				string value = node.ChildNodes.Item( 0 ).Value;
 
