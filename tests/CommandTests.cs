@@ -273,6 +273,11 @@ namespace Tests
 			Send(m);
 			Assert.Null(tower.slist[0]);
 			Assert.True(farmer.Alives() && farmer.DeathTime == 0);
+			// Station, then a right-click on the tower where a unit stands: the order goes to the tower that the click hit
+			Send(Msg(Type.SelectNewUnit, farmer.GameID));
+			Send(Push("Station"));
+			Send(At(Type.SelectTargetUnit, tower.PositionX, tower.PositionY, farmer.GameID), 300);
+			Assert.Same(farmer, tower.slist[0]);
 
 			// right-click with buildings selected sets their rally point
 			Send(Msg(Type.SelectNewBuilding, Home(me).GameID));

@@ -1152,7 +1152,7 @@ namespace DorsaNia.Game.Main
                                         return;
                                     if (message.ID[0] == -1)
                                         return;
-                                    OrderStation order = new OrderStation(this.m_BuildingManager.Buildings[message.ID[0]]);
+                                    OrderStation order = new OrderStation(building);
                                     this.G.Main.orderManager.AddOrder((Order)order);
                                     foreach (Unit unit in this.Civilizations[n].SUnit)
                                     {
