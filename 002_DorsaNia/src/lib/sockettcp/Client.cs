@@ -223,6 +223,7 @@ namespace brisarex.Network.MultiPlayer
                 return false;
             }
 
+            ID = -1;
             State = ClientState.Connecting;
             StartConnect();
 
