@@ -327,7 +327,7 @@ namespace brisarex.Network.MultiPlayer
 
                 byte[] header = new byte[8];
                 byte[] password = null;
-                if (InternalClient.Receive(socket, header))
+                if (InternalClient.Receive(socket, header) && (uint)BitConverter.ToInt32(header, 4) <= 32)
                 {
                     password = new byte[BitConverter.ToInt32(header, 4)];
                     if (!InternalClient.Receive(socket, password)) password = null;
