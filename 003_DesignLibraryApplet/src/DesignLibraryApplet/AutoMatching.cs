@@ -60,6 +60,7 @@ namespace NetMatchingClient
         {
             byte[] utf8Bytes = utf8Encoding.GetBytes(str);
             int len = (utf8Bytes.Length > bytes ? bytes : utf8Bytes.Length);
+            while (len > 0 && len < utf8Bytes.Length && (utf8Bytes[len] & 0xC0) == 0x80) len--;
             return len.ToString("D2") + utf8Encoding.GetString(utf8Bytes, 0, len);
         }
         #region AutoMatching
