@@ -325,6 +325,7 @@ namespace DorsaNia.Game.Main
 
 			while (fx > 0)
 			{
+				int before = fx;
 				for (var x = 1; x < 3; x++)
 				{
 					for (var y = 1; y < 3; y++)
@@ -347,9 +348,11 @@ namespace DorsaNia.Game.Main
 						while (!ok);
 					}
 				}
+				if (fx == before) break;
 			}
 			while (px > 0)
 			{
+				int before = px;
 				for (var x = 1; x < 3; x++)
 				{
 					for (var y = 1; y < 3; y++)
@@ -372,6 +375,7 @@ namespace DorsaNia.Game.Main
 						while (!ok);
 					}
 				}
+				if (px == before) break;
 			}
 
 			int al = (int)((float)civ.Length * 6 / ((float)(civ.Length - 2) / 6.0f + 1.0f));
