@@ -316,6 +316,7 @@ namespace DorsaNia.Game.Main
             var faith2 = (int)(civ.Length * 2 / ((civ.Length - 2) / 6f + 1) * (size / 120f) * (size / 120f));
             while (faith2 > 0)
             {
+                var before = faith2;
                 for (var i = 1; i < 3; i++)
                 {
                     for (var j = 1; j < 3; j++)
@@ -338,9 +339,11 @@ namespace DorsaNia.Game.Main
                         }
                     }
                 }
+                if (faith2 == before) break;
             }
             while (faith > 0)
             {
+                var before = faith;
                 for (var i = 1; i < 3; i++)
                 {
                     for (var j = 1; j < 3; j++)
@@ -363,6 +366,7 @@ namespace DorsaNia.Game.Main
                         }
                     }
                 }
+                if (faith == before) break;
             }
             // 障害物配置
             var obstacle = (int)(civ.Length * 4 / ((civ.Length - 2) / 6f + 1));
