@@ -104,6 +104,7 @@ namespace NetMatchingClient
         {
             Byte[] ba = utf8Encoding.GetBytes(str);
             int len = (ba.Length > bytes) ? bytes : ba.Length;
+            while (len > 0 && len < ba.Length && (ba[len] & 0xC0) == 0x80) len--;
             return len.ToString("D2") + utf8Encoding.GetString(ba, 0, len);
         }
 
