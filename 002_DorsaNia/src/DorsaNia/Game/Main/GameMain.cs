@@ -92,10 +92,10 @@ namespace DorsaNia.Game.Main
                 this.Civilizations[i] = Civilization.CreateFromInitialize(i, data.Civilizations[i], this, G);
                 this.Civilizations[i].team = data.PlayerTeam[i];
                 this.TeamMax = Math.Max(this.TeamMax, this.Civilizations[i].team);
-                yield return (object) null;
+                yield return null;
             }
             this.TeamScore = new int[this.TeamMax];
-            yield return (object) null;
+            yield return null;
             this.m_BulletManager = new BulletManager(G);
             this.m_UnitManager = new UnitManager(G);
             this.m_BuildingManager = new BuildingManager(G.Main);
@@ -115,7 +115,7 @@ namespace DorsaNia.Game.Main
                         this.Civilizations[index].ExecuteAvailableResearchWithoutResource(this);
                 }
             }
-            yield return (object) null;
+            yield return null;
             for (index = 0; index < this.Civilizations.Length; ++index)
                 this.Civilizations[index].SpellSet(this);
             for (index = 0; index < this.Civilizations.Length; ++index)
@@ -144,14 +144,14 @@ namespace DorsaNia.Game.Main
                 generator = new MapGeneratorAkuukan();
             else if (data.MapType == GameSetting.MapType.Town)
                 generator = new MapGeneratorTown();
-            yield return (object) null;
+            yield return null;
             this.map = new Map(this.MapSize);
             generator.Generate(this.map, data.RandomSeed, G);
             this.resourceManager.FinalizeAddResource();
             this.MapActor = new ActMap(this.map, G);
-            yield return (object) null;
+            yield return null;
             ScnGame.Collision2DManager.SetPathfindingGrid(0.0f, 0.0f, (float) (this.MapSize * 32), this.MapSize);
-            yield return (object) null;
+            yield return null;
             this.m_MiniMap = new MiniMap(G);
             this.resourceManager.AssignResourceGroup(this.map);
             this.Calculator = new GameCalculator(G, this.Civilizations, this.m_UnitManager, this.m_BuildingManager, this.resourceManager, this.m_BulletManager, this.map);
@@ -178,18 +178,18 @@ namespace DorsaNia.Game.Main
             this.resourceManager.ShownInit();
             this.obstacleManager.ShownInit();
             this.user = G.m_Users;
-            yield return (object) null;
+            yield return null;
             for (int index2 = 0; index2 < this.Civilizations.Length; ++index2)
                 this.Civilizations[index2].Rule.CheckAlive();
         }
 
         public IEnumerable InitializeStory(ScnGame g, Story story)
         {
-            if ((int) story.Tiles.Length != (int) story.Tiles[0].Length)
+            if (story.Tiles.Length != story.Tiles[0].Length)
                 throw new Exception("Story:マップサイズが正方形でない。");
             this.MapSize = story.Tiles.Length;
             this.Seed = story.RandomSeed;
-            yield return (object) null;
+            yield return null;
             this.PlayerCount = story.Civilizations.Length;
             this.Civilizations = new Civilization[story.Civilizations.Length];
             for (int index = 0; index < this.Civilizations.Length; ++index)
@@ -197,15 +197,15 @@ namespace DorsaNia.Game.Main
                 this.Civilizations[index] = Civilization.CreateFromInitialize(index, story.Civilizations[index], this, g);
                 this.Civilizations[index].team = story.PlayerTeam[index];
                 this.TeamMax = Math.Max(this.TeamMax, this.Civilizations[index].team);
-                yield return (object) null;
+                yield return null;
             }
             this.TeamScore = new int[this.TeamMax];
             this.m_BulletManager = new BulletManager(this.G);
-            yield return (object) null;
+            yield return null;
             this.m_UnitManager = new UnitManager(this.G);
-            yield return (object) null;
+            yield return null;
             this.m_BuildingManager = new BuildingManager(this.G.Main);
-            yield return (object) null;
+            yield return null;
             this.resourceManager = new ResourceManager(this.G);
             this.obstacleManager = new ObstacleManager(this.G);
             this.orderManager = new OrderManager();
@@ -227,7 +227,7 @@ namespace DorsaNia.Game.Main
             for (index1 = 0; index1 < this.Civilizations.Length; ++index1)
             {
                 this.Civilizations[index1].mBEM = new ButtonEventManager(story.Civilizations[index1], this.Civilizations[index1], index1);
-                yield return (object) null;
+                yield return null;
             }
             for (index1 = 0; index1 < this.Civilizations.Length; ++index1)
             {
@@ -253,16 +253,16 @@ namespace DorsaNia.Game.Main
                 generator = new MapGeneratorAkuukan();
             else if (story.MapType == GameSetting.MapType.Town)
                 generator = new MapGeneratorTown();
-            yield return (object) null;
+            yield return null;
             this.map = new Map(this.MapSize);
-            yield return (object) null;
+            yield return null;
             generator.Generate(this.map, story.Tiles, story.RandomSeed, G);
             this.resourceManager.FinalizeAddResource();
             this.MapActor = new ActMap(this.map, G);
-            yield return (object) null;
+            yield return null;
             ScnGame.Collision2DManager.SetPathfindingGrid(0.0f, 0.0f, (float) (this.MapSize * 32), this.MapSize);
             this.m_MiniMap = new MiniMap(G);
-            yield return (object) null;
+            yield return null;
             this.resourceManager.AssignResourceGroup(this.map);
             this.Calculator = new GameCalculator(G, this.Civilizations, this.m_UnitManager, this.m_BuildingManager, this.resourceManager, this.m_BulletManager, this.map);
             for (int index2 = 0; index2 < this.Civilizations.Length; ++index2)
@@ -296,7 +296,7 @@ namespace DorsaNia.Game.Main
 
                 float mm1 = 0;
                 float mmm2 = 0;
-                Utls.ScreenPostoMapPos((int)(400 + XinAllScreen[i]), (int)(700 + YinAllScreen[i]), out mm1, out mmm2);
+                Utls.ScreenPostoMapPos(400 + XinAllScreen[i], 700 + YinAllScreen[i], out mm1, out mmm2);
                 XYinAllMap[i] = 8 * (float)Math.Floor((mm1 + mmm2) / 8);
             }
 
@@ -365,7 +365,7 @@ namespace DorsaNia.Game.Main
         {
             if (rule == DorsaNia.Game.Rule.Normal)
             {
-                this.ruleEvent = (System.Action)(() => {});
+                this.ruleEvent = () => {};
             }
             else
             {
@@ -375,11 +375,11 @@ namespace DorsaNia.Game.Main
                 foreach (Civilization civ in this.Civilizations)
                 {
                     Civilization civilization = civ;
-                    Building[] buildings = this.m_BuildingManager.GetBuildings((Func<Building, bool>)(b => b.pnum == civilization.pnum && b.Category.HotKeyName == "HomeCenter"));
+                    Building[] buildings = this.m_BuildingManager.GetBuildings(b => b.pnum == civilization.pnum && b.Category.HotKeyName == "HomeCenter");
                     if (buildings.Length > 0)
                         targets.Add(civ, buildings[0]);
                 }
-                this.ruleEvent = (System.Action)(() =>
+                this.ruleEvent = () =>
                 {
                     foreach (KeyValuePair<Civilization, Building> keyValuePair in targets)
                     {
@@ -390,7 +390,7 @@ namespace DorsaNia.Game.Main
                             keyValuePair.Key.State = Rule.State.Death;
                         }
                     }
-                });
+                };
             }
         }
 
@@ -510,14 +510,14 @@ namespace DorsaNia.Game.Main
             this.CancelUnit(n);
             this.CancelBuilding(n);
             this.CancelResource(n);
-            this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+            this.Civilizations[n].SNewBuilding = null;
             this.Civilizations[n].SelectAction = -1;
         }
 
         public void CancelUnit(int n)
         {
             for (int index = 0; index < this.Civilizations[n].SUnit.Length; ++index)
-                this.Civilizations[n].SUnit[index] = (Unit)null;
+                this.Civilizations[n].SUnit[index] = null;
             this.Civilizations[n].SUnitCount = 0;
         }
 
@@ -528,7 +528,7 @@ namespace DorsaNia.Game.Main
 
         public void CancelResource(int n)
         {
-            this.Civilizations[n].SResource = (Resource)null;
+            this.Civilizations[n].SResource = null;
         }
 
         private void Cancel(int n)
@@ -539,7 +539,7 @@ namespace DorsaNia.Game.Main
 
         public void ResetTargetMarker(int n)
         {
-            this.Civilizations[n].TargetObj = (GameObj)null;
+            this.Civilizations[n].TargetObj = null;
             this.Civilizations[n].ClickTime = 0;
             this.Civilizations[n].gather.enable = false;
             this.Civilizations[n].SelectAction = -1;
@@ -547,9 +547,9 @@ namespace DorsaNia.Game.Main
 
         public void targetResetBuild(int n, Building b)
         {
-            b.Targetb = (Building)null;
-            b.Targetu = (Unit)null;
-            this.Civilizations[n].TargetObj = (GameObj)null;
+            b.Targetb = null;
+            b.Targetu = null;
+            this.Civilizations[n].TargetObj = null;
             this.Civilizations[n].ClickTime = 0;
             this.Civilizations[n].gather.enable = false;
             this.Civilizations[n].SelectAction = -1;
@@ -568,12 +568,12 @@ namespace DorsaNia.Game.Main
         {
             int num = 0;
             uint relayGroupID = this.m_UnitManager.CreateNewArrayID();
-            foreach (Unit target in ((IEnumerable<Unit>)this.Civilizations[n].SUnit).Where<Unit>((Func<Unit, bool>)(a =>
+            foreach (Unit target in this.Civilizations[n].SUnit.Where(a =>
             {
                 if (a != null && a.Alives())
                     return a.IsControl;
                 return false;
-            })))
+            }))
             {
                 target.GetPathTime = 140 - num;
                 ++num;
@@ -611,11 +611,11 @@ namespace DorsaNia.Game.Main
         public bool CanStudy(int playerIndex, int buttonID)
         {
             Building sbuilding = this.Civilizations[playerIndex].SBuilding;
-            if (sbuilding == null || sbuilding.DeathTime != 0 || (double)sbuilding.madepercent < 100.0 || sbuilding.buttonorder != Building.ButtonOrder.None)
+            if (sbuilding == null || sbuilding.DeathTime != 0 || sbuilding.madepercent < 100.0 || sbuilding.buttonorder != Building.ButtonOrder.None)
                 return false;
             for (int index = 0; index < this.Civilizations[playerIndex].Technologys.Length; ++index)
             {
-                if (this.Civilizations[playerIndex].Technologys[index].Name == this.Civilizations[playerIndex].mBEM.ButtonEvents[buttonID].Name && Utls.isCostEnough(this.Civilizations[playerIndex].RS, this.Civilizations[playerIndex].Technologys[index].mv.Cost) && (!this.Civilizations[playerIndex].Technologys[index].IsFinished && (double)this.Civilizations[playerIndex].Technologys[index].percent == 0.0))
+                if (this.Civilizations[playerIndex].Technologys[index].Name == this.Civilizations[playerIndex].mBEM.ButtonEvents[buttonID].Name && Utls.isCostEnough(this.Civilizations[playerIndex].RS, this.Civilizations[playerIndex].Technologys[index].mv.Cost) && (!this.Civilizations[playerIndex].Technologys[index].IsFinished && this.Civilizations[playerIndex].Technologys[index].percent == 0.0))
                     return true;
             }
             return false;
@@ -640,7 +640,7 @@ namespace DorsaNia.Game.Main
         public bool CanMakeUnit(int playerIndex, int buttonID)
         {
             Building sbuilding = this.Civilizations[playerIndex].SBuilding;
-            if (sbuilding == null || sbuilding.DeathTime != 0 || ((double)sbuilding.madepercent < 100.0 || sbuilding.buttonorder == Building.ButtonOrder.Studying))
+            if (sbuilding == null || sbuilding.DeathTime != 0 || (sbuilding.madepercent < 100.0 || sbuilding.buttonorder == Building.ButtonOrder.Studying))
                 return false;
             foreach (KeyValuePair<string, UnitCategory> unitCategory in this.Civilizations[playerIndex].UnitCategories)
             {
@@ -692,7 +692,7 @@ namespace DorsaNia.Game.Main
                 throw new Exception();
             for (int index = 0; index < this.m_BuildingManager.Buildings.Count; ++index)
             {
-                if ((int)this.m_BuildingManager.Buildings[index].GroupNum[civNum] == (int)message.ButtonID)
+                if ((int)this.m_BuildingManager.Buildings[index].GroupNum[civNum] == message.ButtonID)
                     this.m_BuildingManager.Buildings[index].GroupNum[civNum] = (byte)0;
             }
             foreach (int id in message.ID)
@@ -708,7 +708,7 @@ namespace DorsaNia.Game.Main
                 throw new Exception();
             foreach (Unit unit in this.m_UnitManager.Units)
             {
-                if ((int)unit.GroupNum[civNum] == (int)message.ButtonID)
+                if ((int)unit.GroupNum[civNum] == message.ButtonID)
                     unit.GroupNum[civNum] = (byte)0;
             }
             foreach (int id in message.ID)
@@ -837,7 +837,7 @@ namespace DorsaNia.Game.Main
             if (this.Civilizations[n].State != Rule.State.Normal)
             {
                 this.Civilizations[n].SelectAction = -1;
-                this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                this.Civilizations[n].SNewBuilding = null;
                 return;
             }
             if (message.Type == UserMessage.MessageType.None)
@@ -856,12 +856,12 @@ namespace DorsaNia.Game.Main
             {
                 foreach (Unit unit in this.m_UnitManager.Units)
                 {
-                    if ((int)unit.GroupNum[n] == (int)message.ButtonID)
+                    if ((int)unit.GroupNum[n] == message.ButtonID)
                         unit.GroupNum[n] = (byte)0;
                 }
                 for (index = 0; index < this.m_BuildingManager.Buildings.Count; ++index)
                 {
-                    if ((int)this.m_BuildingManager.Buildings[index].GroupNum[n] == (int)message.ButtonID)
+                    if ((int)this.m_BuildingManager.Buildings[index].GroupNum[n] == message.ButtonID)
                         this.m_BuildingManager.Buildings[index].GroupNum[n] = (byte)0;
                 }
                 foreach (int id in message.ID)
@@ -875,12 +875,12 @@ namespace DorsaNia.Game.Main
             {
                 foreach (Unit unit in this.m_UnitManager.Units)
                 {
-                    if ((int)unit.GroupNum[n] == (int)message.ButtonID)
+                    if ((int)unit.GroupNum[n] == message.ButtonID)
                         unit.GroupNum[n] = (byte)0;
                 }
                 for (index = 0; index < this.m_BuildingManager.Buildings.Count; ++index)
                 {
-                    if ((int)this.m_BuildingManager.Buildings[index].GroupNum[n] == (int)message.ButtonID)
+                    if ((int)this.m_BuildingManager.Buildings[index].GroupNum[n] == message.ButtonID)
                         this.m_BuildingManager.Buildings[index].GroupNum[n] = (byte)0;
                 }
                 foreach (int id in message.ID)
@@ -1026,7 +1026,7 @@ namespace DorsaNia.Game.Main
             Building selectedBuilding = this.Civilizations[n].SBuilding;
             if ((selectedBuilding != null && selectedBuilding.pnum != n) || (this.Civilizations[n].SUnit[0] != null && this.Civilizations[n].SUnit[0].pnum != n))
             {
-                this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                this.Civilizations[n].SNewBuilding = null;
                 if (message.Type == UserMessage.MessageType.SelectNewPosition)
                     this.CancelAll(n);
                 return;
@@ -1051,16 +1051,16 @@ namespace DorsaNia.Game.Main
                         {
                             Utls.PayCost(civilization.RS, civilization.SNewBuilding.mv.Cost);
                             OrderBuild orderAdd = new OrderBuild(this.m_BuildingManager.AddBuilding(civilization.SNewBuilding.BX, civilization.SNewBuilding.BY, n, civilization.SNewBuilding, 0.0f));
-                            this.G.Main.orderManager.AddOrder((Order)orderAdd);
+                            this.G.Main.orderManager.AddOrder(orderAdd);
                             foreach (Unit unit in this.Civilizations[n].SUnit)
                             {
                                 if (unit != null && unit.DeathTime == 0)
                                 {
                                     this.ResetTargetMarker(n);
                                     if (message.ButtonID == 1)
-                                        unit.AddOrder((Order)orderAdd);
+                                        unit.AddOrder(orderAdd);
                                     else
-                                        unit.SetNewOrder((Order)orderAdd);
+                                        unit.SetNewOrder(orderAdd);
                                 }
                             }
                         }
@@ -1084,13 +1084,13 @@ namespace DorsaNia.Game.Main
                                 Utls.PayCost(this.Civilizations[n].RS, this.Civilizations[n].SNewBuilding.mv.Cost);
                                 Building building = this.m_BuildingManager.AddBuilding(this.Civilizations[n].SNewBuilding.BX, this.Civilizations[n].SNewBuilding.BY, n, this.Civilizations[n].SNewBuilding, 0.0f);
                                 OrderBuild orderBuild = new OrderBuild(building);
-                                this.G.Main.orderManager.AddOrder((Order)orderBuild);
+                                this.G.Main.orderManager.AddOrder(orderBuild);
                                 foreach (Unit unit in this.Civilizations[n].SUnit)
                                 {
                                     if (unit != null && unit.DeathTime == 0)
                                     {
                                         this.ResetTargetMarker(n);
-                                        unit.AddOrder((Order)orderBuild);
+                                        unit.AddOrder(orderBuild);
                                     }
                                 }
                             }
@@ -1099,12 +1099,12 @@ namespace DorsaNia.Game.Main
                 }
                 this.Civilizations[n].wall = false;
                 if (message.ButtonID != 1)
-                    this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                    this.Civilizations[n].SNewBuilding = null;
                 return;
             }
             else if (this.Civilizations[n].SNewBuilding != null && (message.Type == UserMessage.MessageType.SelectTargetPosition || message.Type == UserMessage.MessageType.SelectTargetBuilding || message.Type == UserMessage.MessageType.SelectTargetResource || message.Type == UserMessage.MessageType.SelectTargetUnit))
             {
-                this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                this.Civilizations[n].SNewBuilding = null;
                 return;
             }
             else if (message.Type == UserMessage.MessageType.SelectStation && this.Civilizations[n].SelectAction == -1 && (this.Civilizations[n].SNewBuilding == null && this.Civilizations[n].SUnit[0] != null) && this.Civilizations[n].SUnit[0].pnum == n)
@@ -1116,20 +1116,20 @@ namespace DorsaNia.Game.Main
                 {
                     if (message.Type == UserMessage.MessageType.SelectNewBuilding || message.Type == UserMessage.MessageType.SelectTargetBuilding)
                     {
-                        if (this.Civilizations[n].SUnit[0] == null || (double)this.m_BuildingManager.Buildings[message.ID[0]].madepercent < 100.0 || (this.m_BuildingManager.Buildings[message.ID[0]].slist == null || this.m_BuildingManager.Buildings[message.ID[0]].DeathTime != 0))
+                        if (this.Civilizations[n].SUnit[0] == null || this.m_BuildingManager.Buildings[message.ID[0]].madepercent < 100.0 || (this.m_BuildingManager.Buildings[message.ID[0]].slist == null || this.m_BuildingManager.Buildings[message.ID[0]].DeathTime != 0))
                             return;
                         OrderStation order = new OrderStation(this.m_BuildingManager.Buildings[message.ID[0]]);
-                        this.G.Main.orderManager.AddOrder((Order)order);
+                        this.G.Main.orderManager.AddOrder(order);
                         foreach (Unit unit in this.Civilizations[n].SUnit)
                         {
                             if (unit != null && unit.DeathTime == 0 && unit.pnum == this.m_BuildingManager.Buildings[message.ID[0]].pnum)
                             {
                                 this.ResetTargetMarker(n);
                                 if (message.IsShift)
-                                    unit.AddOrder((Order)order);
+                                    unit.AddOrder(order);
                                 else
-                                    unit.SetNewOrder((Order)order);
-                                this.Civilizations[n].TargetObj = (GameObj)this.m_BuildingManager.Buildings[message.ID[0]];
+                                    unit.SetNewOrder(order);
+                                this.Civilizations[n].TargetObj = this.m_BuildingManager.Buildings[message.ID[0]];
                                 this.Civilizations[n].ClickTime = 0;
                                 this.Civilizations[n].SelectAction = -1;
                             }
@@ -1138,7 +1138,7 @@ namespace DorsaNia.Game.Main
                     }
                     if (message.Type == UserMessage.MessageType.SelectNewUnit || message.Type == UserMessage.MessageType.SelectTargetUnit || message.Type == UserMessage.MessageType.SelectStation)
                     {
-                        CollisionObject[] result = (CollisionObject[])null;
+                        CollisionObject[] result = null;
                         int numCollObjs = 0;
                         ScnGame.Collision2DManager.GetHitPoint(message.PositionX, message.PositionY, ref GameObj.AllMaskAttribute, ref result, ref numCollObjs);
                         for (index = 0; index < numCollObjs; ++index)
@@ -1148,22 +1148,22 @@ namespace DorsaNia.Game.Main
                                 Building building = (Building)result[index].UserData;
                                 if (this.Civilizations[n].SUnit[0] != null)
                                 {
-                                    if ((double)building.madepercent < 100.0 || building.DeathTime != 0)
+                                    if (building.madepercent < 100.0 || building.DeathTime != 0)
                                         return;
                                     if (message.ID[0] == -1)
                                         return;
                                     OrderStation order = new OrderStation(building);
-                                    this.G.Main.orderManager.AddOrder((Order)order);
+                                    this.G.Main.orderManager.AddOrder(order);
                                     foreach (Unit unit in this.Civilizations[n].SUnit)
                                     {
-                                        if (unit != null && unit.DeathTime == 0 && (int)unit.pnum == (int)building.pnum)
+                                        if (unit != null && unit.DeathTime == 0 && unit.pnum == building.pnum)
                                         {
                                             this.ResetTargetMarker(n);
                                             if (message.IsShift)
-                                                unit.AddOrder((Order)order);
+                                                unit.AddOrder(order);
                                             else
-                                                unit.SetNewOrder((Order)order);
-                                            this.Civilizations[n].TargetObj = (GameObj)building;
+                                                unit.SetNewOrder(order);
+                                            this.Civilizations[n].TargetObj = building;
                                             this.Civilizations[n].ClickTime = 0;
                                             this.Civilizations[n].SelectAction = -1;
                                         }
@@ -1204,7 +1204,7 @@ namespace DorsaNia.Game.Main
                                 spell.TargetX = message.PositionX;
                                 spell.TargetY = message.PositionY;
                                 sUnit.Direction = Utls.GetDir(sUnit.TargetX - sUnit.PositionX, sUnit.TargetY - sUnit.PositionY);
-                                spell.StatusSet((WorkObj)this.Civilizations[n].SUnit[0], this.Civilizations[(int)this.Civilizations[n].SUnit[0].pnum]);
+                                spell.StatusSet(this.Civilizations[n].SUnit[0], this.Civilizations[this.Civilizations[n].SUnit[0].pnum]);
                                 spell.StartAbility();
                                 spell.Init();
                                 Unit unit = this.Civilizations[n].SUnit[0];
@@ -1275,22 +1275,22 @@ namespace DorsaNia.Game.Main
                     return;
                 if (this.Civilizations[n].DidSelectUnits())
                 {
-                    if (this.Civilizations[n].SUnit[0].pnum == this.Civilizations[n].pnum && !Utls.SameTeam((int)this.Civilizations[n].SUnit[0].pnum, (int)this.m_UnitManager.Units[message.ID[0]].pnum, this.Civilizations))
+                    if (this.Civilizations[n].SUnit[0].pnum == this.Civilizations[n].pnum && !Utls.SameTeam(this.Civilizations[n].SUnit[0].pnum, this.m_UnitManager.Units[message.ID[0]].pnum, this.Civilizations))
                     {
                         OrderAttack order = new OrderAttack(this.m_UnitManager.Units[message.ID[0]]);
-                        this.G.Main.orderManager.AddOrder((Order)order);
+                        this.G.Main.orderManager.AddOrder(order);
                         foreach (Unit unit in this.Civilizations[n].SUnit)
                         {
                             if (unit != null && unit.DeathTime == 0 && unit.IsControl)
                             {
                                 if (message.IsShift)
-                                    unit.AddOrder((Order)order);
+                                    unit.AddOrder(order);
                                 else
-                                    unit.SetNewOrder((Order)order);
+                                    unit.SetNewOrder(order);
                             }
                         }
                         this.ResetTargetMarker(n);
-                        this.Civilizations[n].TargetObj = (GameObj)this.m_UnitManager.Units[message.ID[0]];
+                        this.Civilizations[n].TargetObj = this.m_UnitManager.Units[message.ID[0]];
                         this.Civilizations[n].ClickTime = 0;
                     }
                     else
@@ -1303,25 +1303,25 @@ namespace DorsaNia.Game.Main
                 }
                 if (selectedBuilding != null)
                 {
-                    if (!Utls.SameTeam((int)selectedBuilding.pnum, (int)this.m_UnitManager.Units[message.ID[0]].pnum, this.Civilizations))
+                    if (!Utls.SameTeam(selectedBuilding.pnum, this.m_UnitManager.Units[message.ID[0]].pnum, this.Civilizations))
                     {
                         this.targetResetBuild(n, selectedBuilding);
                         Event.FrameReset(selectedBuilding);
                         selectedBuilding.Targetu = this.m_UnitManager.Units[message.ID[0]];
-                        this.Civilizations[n].TargetObj = (GameObj)this.m_UnitManager.Units[message.ID[0]];
+                        this.Civilizations[n].TargetObj = this.m_UnitManager.Units[message.ID[0]];
                         this.Civilizations[n].ClickTime = 0;
                     }
                     else
                     {
                         float num1 = message.PositionX;
                         float num2 = message.PositionY;
-                        if ((double)num1 < 0.0)
+                        if (num1 < 0.0)
                             num1 = 0.0f;
-                        if ((double)num2 < 0.0)
+                        if (num2 < 0.0)
                             num2 = 0.0f;
-                        if ((double)num1 > (double)this.map.MapSize * 32.0)
+                        if (num1 > (double)this.map.MapSize * 32.0)
                             num1 = (float)this.map.MapSize * 32f;
-                        if ((double)num2 > (double)this.map.MapSize * 32.0)
+                        if (num2 > (double)this.map.MapSize * 32.0)
                             num2 = (float)this.map.MapSize * 32f;
                         foreach (Building building in this.Civilizations[n].SelectedBuildings)
                         {
@@ -1344,18 +1344,18 @@ namespace DorsaNia.Game.Main
                 if (this.Civilizations[n].SUnit[0] != null)
                 {
                     Building building = this.m_BuildingManager.Buildings[message.ID[0]];
-                    if ((int)this.Civilizations[n].SUnit[0].pnum != n)
+                    if (this.Civilizations[n].SUnit[0].pnum != n)
                         throw new Exception("敵ユニットを選択しています");
-                    Order order = (Order)null;
+                    Order order = null;
                     if (Utls.SameTeam(n, building.pnum, this.Civilizations))
                     {
                         if (building.IsCompleted() && building.pnum == n)
-                            order = (Order)new OrderStation(building);
+                            order = new OrderStation(building);
                         else
-                            order = (Order)new OrderBuild(building);
+                            order = new OrderBuild(building);
                     }
                     else
-                        order = (Order)new OrderAttack(building);
+                        order = new OrderAttack(building);
                     this.G.Main.orderManager.AddOrder(order);
                     foreach (Unit unit in this.Civilizations[n].SUnit)
                     {
@@ -1366,7 +1366,7 @@ namespace DorsaNia.Game.Main
                                 unit.AddOrder(order);
                             else
                                 unit.SetNewOrder(order);
-                            this.Civilizations[n].TargetObj = (GameObj)building;
+                            this.Civilizations[n].TargetObj = building;
                             this.Civilizations[n].ClickTime = 0;
                         }
                     }
@@ -1384,7 +1384,7 @@ namespace DorsaNia.Game.Main
                                 building.GatherX = this.m_BuildingManager.Buildings[message.ID[0]].PositionX;
                                 building.GatherY = this.m_BuildingManager.Buildings[message.ID[0]].PositionY;
                                 Utls.GetUnitSpaceNum(building, building.GatherX, building.GatherY, 7f);
-                                this.Civilizations[n].TargetObj = (GameObj)this.m_BuildingManager.Buildings[message.ID[0]];
+                                this.Civilizations[n].TargetObj = this.m_BuildingManager.Buildings[message.ID[0]];
                                 this.Civilizations[n].ClickTime = 0;
                             }
                         }
@@ -1396,20 +1396,20 @@ namespace DorsaNia.Game.Main
                 if (this.Civilizations[n].SUnit[0] != null)
                 {
                     OrderGet order = new OrderGet(this.resourceManager.Resources[message.ID[0]]);
-                    this.G.Main.orderManager.AddOrder((Order)order);
-                    foreach (Unit target in ((IEnumerable<Unit>)this.Civilizations[n].SUnit).Where<Unit>((Func<Unit, bool>)(a =>
+                    this.G.Main.orderManager.AddOrder(order);
+                    foreach (Unit target in this.Civilizations[n].SUnit.Where(a =>
                     {
                         if (a != null && a.DeathTime == 0)
                             return a.IsControl;
                         return false;
-                    })))
+                    }))
                     {
                         this.ResetTargetMarker(n);
                         if (message.IsShift)
-                            target.AddOrder((Order)order);
+                            target.AddOrder(order);
                         else
-                            target.SetNewOrder((Order)order);
-                        this.Civilizations[n].TargetObj = (GameObj)this.resourceManager.Resources[message.ID[0]];
+                            target.SetNewOrder(order);
+                        this.Civilizations[n].TargetObj = this.resourceManager.Resources[message.ID[0]];
                         this.Civilizations[n].ClickTime = 0;
                     }
                 }
@@ -1424,7 +1424,7 @@ namespace DorsaNia.Game.Main
                             building.GatherX = this.resourceManager.Resources[message.ID[0]].PositionX;
                             building.GatherY = this.resourceManager.Resources[message.ID[0]].PositionY;
                             Utls.GetUnitSpaceNum(building, building.GatherX, building.GatherY, 7f);
-                            this.Civilizations[n].TargetObj = (GameObj)this.resourceManager.Resources[message.ID[0]];
+                            this.Civilizations[n].TargetObj = this.resourceManager.Resources[message.ID[0]];
                             this.Civilizations[n].ClickTime = 0;
                         }
                     }
@@ -1436,12 +1436,12 @@ namespace DorsaNia.Game.Main
                     return;
                 if (this.Civilizations[n].SUnit[0] != null)
                 {
-                    foreach (Unit target in ((IEnumerable<Unit>)this.Civilizations[n].SUnit).Where<Unit>((Func<Unit, bool>)(a =>
+                    foreach (Unit target in this.Civilizations[n].SUnit.Where(a =>
                     {
                         if (a != null)
                             return a.DeathTime == 0;
                         return false;
-                    })))
+                    }))
                     {
                         this.ResetTargetMarker(n);
                         target.ResetMove(true);
@@ -1451,7 +1451,7 @@ namespace DorsaNia.Game.Main
                         target.action = DorsaNia.Game.Main.Action.Type.Move;
                         Event.FrameReset(target);
                         target.Targetb = this.m_BuildingManager.Buildings[message.ID[0]];
-                        this.Civilizations[n].TargetObj = (GameObj)this.m_BuildingManager.Buildings[message.ID[0]];
+                        this.Civilizations[n].TargetObj = this.m_BuildingManager.Buildings[message.ID[0]];
                         this.Civilizations[n].ClickTime = 0;
                     }
                 }
@@ -1461,12 +1461,12 @@ namespace DorsaNia.Game.Main
             else if (message.Type == UserMessage.MessageType.PushMiddleCancelButton)
             {
                 this.Civilizations[n].SelectAction = -1;
-                this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                this.Civilizations[n].SNewBuilding = null;
                 if (selectedBuilding == null)
                     return;
                 if (selectedBuilding.DeathTime != 0)
                     return;
-                if ((double)selectedBuilding.madepercent >= 100.0)
+                if (selectedBuilding.madepercent >= 100.0)
                 {
                     if (selectedBuilding.buttonorder == Building.ButtonOrder.Studying)
                     {
@@ -1515,10 +1515,10 @@ namespace DorsaNia.Game.Main
         {
             Building building = this.Civilizations[n].SBuilding;
             if (building != null && !building.Alives())
-                building = (Building)null;
+                building = null;
             Unit unit = this.Civilizations[n].SUnit[0];
             if (unit != null && !unit.Alives())
-                unit = (Unit)null;
+                unit = null;
             this.ExecPushButtonMessage(n, unit, building, message);
             if (unit != null || building == null)
                 return;
@@ -1540,11 +1540,11 @@ namespace DorsaNia.Game.Main
             for (int index = 0; index < repeatCount; ++index)
             {
                 this.Civilizations[n].SelectAction = -1;
-                this.Civilizations[n].SNewBuilding = (BuildingCategory)null;
+                this.Civilizations[n].SNewBuilding = null;
                 switch (this.Civilizations[n].mBEM.ButtonEvents[message.ButtonID].kind)
                 {
                     case 0:
-                        if (sb == null || (double)sb.madepercent < 100.0 || sb.buttonorder != Building.ButtonOrder.None)
+                        if (sb == null || sb.madepercent < 100.0 || sb.buttonorder != Building.ButtonOrder.None)
                             return;
                         for (int index1 = 0; index1 < this.Civilizations[n].Technologys.Length; ++index1)
                         {
@@ -1555,7 +1555,7 @@ namespace DorsaNia.Game.Main
                                 this.G.Main.messageManager.AddMessage(n, this.Civilizations[n].Technologys[index1].Name + "を研究するのにコストが足りません。", 0, false, (string)null);
                                 return;
                             }
-                            if (this.Civilizations[n].Technologys[index1].IsFinished || (double)this.Civilizations[n].Technologys[index1].percent != 0.0)
+                            if (this.Civilizations[n].Technologys[index1].IsFinished || this.Civilizations[n].Technologys[index1].percent != 0.0)
                                 continue;
                             if (n == this.drawnUserNumber)
                                 CommonResource.StaticSounds.GetSound("Click").Play(false);
@@ -1595,7 +1595,7 @@ namespace DorsaNia.Game.Main
                         }
                         break;
                     case 2:
-                        if (sb == null || (double)sb.madepercent < 100.0 || sb.buttonorder == Building.ButtonOrder.Studying)
+                        if (sb == null || sb.madepercent < 100.0 || sb.buttonorder == Building.ButtonOrder.Studying)
                             return;
                         foreach (KeyValuePair<string, UnitCategory> unitCategory in this.Civilizations[n].UnitCategories)
                         {
@@ -1652,7 +1652,7 @@ namespace DorsaNia.Game.Main
                             if (n == this.drawnUserNumber)
                                 CommonResource.StaticSounds.GetSound("Click").Play(false);
                             Ability.PayCost(spell, this.Civilizations[n].RS, spell.Cost);
-                            spell.StatusSet((WorkObj)this.Civilizations[n].SUnit[0], this.Civilizations[(int)this.Civilizations[n].SUnit[0].pnum]);
+                            spell.StatusSet(this.Civilizations[n].SUnit[0], this.Civilizations[this.Civilizations[n].SUnit[0].pnum]);
                             spell.StartAbility();
                             spell.Init();
                             Unit caster = this.Civilizations[n].SUnit[0];
@@ -1723,7 +1723,7 @@ namespace DorsaNia.Game.Main
                             return;
                         for (int index2 = 0; index2 < 40 && sb.slist[0] != null; ++index2)
                         {
-                            if (Utls.GetUnitGetOutPosition(sb, ref tPX, ref tPY, sb.slist[0].Radius, sb.UnitSpace, this.map, this.map.MapSize, (Team)(int)Math.Pow(2.0, (double)(this.Civilizations[(int)sb.pnum].team - 1))))
+                            if (Utls.GetUnitGetOutPosition(sb, ref tPX, ref tPY, sb.slist[0].Radius, sb.UnitSpace, this.map, this.map.MapSize, (Team)(int)Math.Pow(2.0, (double)(this.Civilizations[sb.pnum].team - 1))))
                                 Event.StationRelease(sb, 0, tPX, tPY, this.Civilizations);
                         }
                         break;
@@ -1797,9 +1797,9 @@ namespace DorsaNia.Game.Main
             {
                 if (unit != null && unit.DeathTime == 0)
                 {
-                    unit.Targetu = (Unit)null;
-                    unit.Targetb = (Building)null;
-                    unit.Targetr = (Resource)null;
+                    unit.Targetu = null;
+                    unit.Targetb = null;
+                    unit.Targetr = null;
                     unit.TargetrType = -1;
                     unit.SetOrder(Order.Type.None);
                     unit.ClearOrder();
@@ -1807,7 +1807,7 @@ namespace DorsaNia.Game.Main
                     unit.action = DorsaNia.Game.Main.Action.Type.None;
                     unit.AIReset();
                     Event.FrameReset(unit);
-                    civ.SNewBuilding = (BuildingCategory)null;
+                    civ.SNewBuilding = null;
                 }
             }
         }
@@ -1880,7 +1880,7 @@ namespace DorsaNia.Game.Main
             Civilization civilization = this.Civilizations[n];
             if (civilization.SBuilding != null)
             {
-                if ((int)civilization.SBuilding.pnum != n)
+                if (civilization.SBuilding.pnum != n)
                     return false;
                 for (int index = 0; index < bs.Length; ++index)
                 {
@@ -1893,7 +1893,7 @@ namespace DorsaNia.Game.Main
             }
             if (civilization.SUnit[0] != null)
             {
-                if ((int)civilization.SUnit[0].pnum != n)
+                if (civilization.SUnit[0].pnum != n)
                     return false;
                 for (int index = 0; index < bs.Length; ++index)
                 {
