@@ -104,20 +104,20 @@ namespace DorsaNia.Game
 					}
 				}
 			}
-			bool flag = false;
+			bool isButtonActive = false;
 			if (umw.Mouse.LeftState != umw.MouseState.None)
 			{
-				flag = true;
+				isButtonActive = true;
 			}
 			if (umw.Mouse.RightState != umw.MouseState.None)
 			{
-				flag = true;
+				isButtonActive = true;
 			}
 			if (umw.Mouse.WheelState != umw.MouseState.None)
 			{
-				flag = true;
+				isButtonActive = true;
 			}
-			if (this.mousePos == umw.Mouse.Position && !flag)
+			if (this.mousePos == umw.Mouse.Position && !isButtonActive)
 			{
 				this.sleepingTime++;
 			}
@@ -137,15 +137,15 @@ namespace DorsaNia.Game
 			{
 				return;
 			}
-			DorsaNia.Game.Main.Unit unit2 = this.game.DrawnUser.main.Civilizations[this.game.Main.DrawnUserNumber].SUnit[0];
-			if ((object)unit2 != null && this.game.Main.DrawnUserNumber == unit2.pnum)
+			DorsaNia.Game.Main.Unit selectedUnit = this.game.DrawnUser.main.Civilizations[this.game.Main.DrawnUserNumber].SUnit[0];
+			if (selectedUnit != null && this.game.Main.DrawnUserNumber == selectedUnit.pnum)
 			{
-				if (unit2.Category.Pattern[0])
+				if (selectedUnit.Category.Pattern[0])
 				{
 					if (this.searchedObj == SelectedObjectType.Unit)
 					{
-						DorsaNia.Game.Main.Unit unit3 = this.game.Main.m_UnitManager.Units[this.searchedObjID];
-						if (!DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, unit3.pnum, this.game.Main.Civilizations))
+						DorsaNia.Game.Main.Unit unit = this.game.Main.m_UnitManager.Units[this.searchedObjID];
+						if (!DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, unit.pnum, this.game.Main.Civilizations))
 						{
 							base.Texture = this.cursorAttack;
 							this.drawn = ActCursor.Drawn.EnemyUnit;
@@ -191,12 +191,12 @@ namespace DorsaNia.Game
 						this.drawn = ActCursor.Drawn.GetResource;
 					}
 				}
-				if (unit2.Category.Pattern[1])
+				if (selectedUnit.Category.Pattern[1])
 				{
 					if (this.searchedObj == SelectedObjectType.Unit)
 					{
-						DorsaNia.Game.Main.Unit unit4 = this.game.Main.m_UnitManager.Units[this.searchedObjID];
-						if (!DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, unit4.pnum, this.game.Main.Civilizations))
+						DorsaNia.Game.Main.Unit unit = this.game.Main.m_UnitManager.Units[this.searchedObjID];
+						if (!DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, unit.pnum, this.game.Main.Civilizations))
 						{
 							base.Texture = this.cursorAttack;
 							this.drawn = ActCursor.Drawn.EnemyUnit;
@@ -204,10 +204,10 @@ namespace DorsaNia.Game
 					}
 					if (this.searchedObj == SelectedObjectType.Building)
 					{
-						DorsaNia.Game.Main.Building building2 = this.game.Main.m_BuildingManager.Buildings[this.searchedObjID];
-						if (DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, building2.pnum, this.game.Main.Civilizations))
+						DorsaNia.Game.Main.Building building = this.game.Main.m_BuildingManager.Buildings[this.searchedObjID];
+						if (DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, building.pnum, this.game.Main.Civilizations))
 						{
-							if (building2.IsCompleted() && building2.Category.Station && building2.pnum == this.game.Main.DrawnUserNumber)
+							if (building.IsCompleted() && building.Category.Station && building.pnum == this.game.Main.DrawnUserNumber)
 							{
 								base.Texture = this.cursorIn;
 								this.drawn = ActCursor.Drawn.SelfIn;
@@ -248,198 +248,196 @@ namespace DorsaNia.Game
 				return;
 			}
 			umw.Font font = CommonResource.Font;
-			umw.Vector2D vector2D = new umw.Vector2D(30f, 5f);
-			float num = 0f;
-			float num2 = 0f;
+			umw.Vector2D boxPosition = new umw.Vector2D(30f, 5f);
+			float boxWidth = 0f;
+			float boxHeight = 0f;
 			if (this.drawn == ActCursor.Drawn.EnemyUnit)
 			{
 				DorsaNia.Game.Main.Unit unit = this.game.Main.m_UnitManager.Units[this.searchedObjID];
 				string name = unit.Kind.Name;
-				string text = ((int)Math.Ceiling((double)unit.HP)).ToString() + "/" + unit.Kind.v.HP.ToString();
-				string text2 = "右クリックで敵を攻撃します";
-				int num3 = 0;
-				num3 = Math.Max(num3, this.GetTeamTextLength((int)unit.pnum));
-				num3 = Math.Max(num3, font.GetTextLength(name));
-				num3 = Math.Max(num3, font.GetTextLength(text));
-				num3 = Math.Max(num3, font.GetTextLength(text2));
-				num = 2f + (float)num3 + 2f;
-				num2 = 2f + (font.FontSize + 2f) * 4f + 2f;
-				base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-				float num4 = vector2D.X + 2f;
-				float num5 = vector2D.Y + 2f;
-				this.DrawText(new umw.Vector2D(num4, num5), name, umw.Color.White);
-				num5 += font.FontSize + 2f;
-				this.DrawText(new umw.Vector2D(num4, num5), text, umw.Color.White);
-				num5 += font.FontSize + 2f;
-				this.DrawText(new umw.Vector2D(num4, num5), text2, umw.Color.LightGray);
-				num5 += font.FontSize + 2f;
-				this.DrawTeam(num4, num5, (int)unit.pnum);
+				string hpText = ((int)Math.Ceiling(unit.HP)).ToString() + "/" + unit.Kind.v.HP.ToString();
+				string hintText = "右クリックで敵を攻撃します";
+				int maxTextLength = 0;
+				maxTextLength = Math.Max(maxTextLength, this.GetTeamTextLength(unit.pnum));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(name));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hpText));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hintText));
+				boxWidth = 2f + maxTextLength + 2f;
+				boxHeight = 2f + (font.FontSize + 2f) * 4f + 2f;
+				base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+				float textX = boxPosition.X + 2f;
+				float textY = boxPosition.Y + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), name, umw.Color.White);
+				textY += font.FontSize + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hpText, umw.Color.White);
+				textY += font.FontSize + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hintText, umw.Color.LightGray);
+				textY += font.FontSize + 2f;
+				this.DrawTeam(textX, textY, unit.pnum);
 			}
 			if (this.drawn == ActCursor.Drawn.EnemyBuilding)
 			{
 				DorsaNia.Game.Main.Building building = this.game.Main.m_BuildingManager.Buildings[this.searchedObjID];
-				string name2 = building.Kind.Name;
-				string text3 = ((int)Math.Ceiling((double)building.HP)).ToString() + "/" + building.Kind.v.HP.ToString();
-				string text4 = "右クリックで敵を攻撃します";
-				int num6 = 0;
-				num6 = Math.Max(num6, this.GetTeamTextLength((int)building.pnum));
-				num6 = Math.Max(num6, font.GetTextLength(name2));
-				num6 = Math.Max(num6, font.GetTextLength(text3));
-				num6 = Math.Max(num6, font.GetTextLength(text4));
-				num = 2f + (float)num6 + 2f;
-				num2 = 2f + (font.FontSize + 2f) * 4f + 2f;
-				base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-				float num7 = vector2D.X + 2f;
-				float num8 = vector2D.Y + 2f;
-				this.DrawText(new umw.Vector2D(num7, num8), name2, umw.Color.White);
-				num8 += font.FontSize + 2f;
-				this.DrawText(new umw.Vector2D(num7, num8), text3, umw.Color.White);
-				num8 += font.FontSize + 2f;
-				this.DrawText(new umw.Vector2D(num7, num8), text4, umw.Color.White);
-				num8 += font.FontSize + 2f;
-				this.DrawTeam(num7, num8, (int)building.pnum);
+				string name = building.Kind.Name;
+				string hpText = ((int)Math.Ceiling(building.HP)).ToString() + "/" + building.Kind.v.HP.ToString();
+				string hintText = "右クリックで敵を攻撃します";
+				int maxTextLength = 0;
+				maxTextLength = Math.Max(maxTextLength, this.GetTeamTextLength(building.pnum));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(name));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hpText));
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hintText));
+				boxWidth = 2f + maxTextLength + 2f;
+				boxHeight = 2f + (font.FontSize + 2f) * 4f + 2f;
+				base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+				float textX = boxPosition.X + 2f;
+				float textY = boxPosition.Y + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), name, umw.Color.White);
+				textY += font.FontSize + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hpText, umw.Color.White);
+				textY += font.FontSize + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hintText, umw.Color.White);
+				textY += font.FontSize + 2f;
+				this.DrawTeam(textX, textY, building.pnum);
 			}
 			if (this.drawn == ActCursor.Drawn.SelfBuilding)
 			{
-				string text5 = string.Empty;
-				text5 = "右クリックで建築物の建設を行います。";
-				int num9 = 0;
-				num9 = Math.Max(num9, font.GetTextLength(text5));
-				num = 2f + (float)num9 + 2f;
-				num2 = 2f + (font.FontSize + 2f) * 1f + 2f;
-				base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-				float x = vector2D.X + 2f;
-				float y = vector2D.Y + 2f;
-				this.DrawText(new umw.Vector2D(x, y), text5, umw.Color.LightGray);
+				string hintText = "右クリックで建築物の建設を行います。";
+				int maxTextLength = 0;
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hintText));
+				boxWidth = 2f + maxTextLength + 2f;
+				boxHeight = 2f + (font.FontSize + 2f) * 1f + 2f;
+				base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+				float textX = boxPosition.X + 2f;
+				float textY = boxPosition.Y + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hintText, umw.Color.LightGray);
 			}
 			if (this.drawn == ActCursor.Drawn.SelfIn)
 			{
-				string text6 = string.Empty;
-				text6 = "右クリックで建築物に駐留します。";
-				int num10 = 0;
-				num10 = Math.Max(num10, font.GetTextLength(text6));
-				num = 2f + (float)num10 + 2f;
-				num2 = 2f + (font.FontSize + 2f) * 1f + 2f;
-				base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-				float x2 = vector2D.X + 2f;
-				float y2 = vector2D.Y + 2f;
-				this.DrawText(new umw.Vector2D(x2, y2), text6, umw.Color.LightGray);
+				string hintText = "右クリックで建築物に駐留します。";
+				int maxTextLength = 0;
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hintText));
+				boxWidth = 2f + maxTextLength + 2f;
+				boxHeight = 2f + (font.FontSize + 2f) * 1f + 2f;
+				base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+				float textX = boxPosition.X + 2f;
+				float textY = boxPosition.Y + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hintText, umw.Color.LightGray);
 				return;
 			}
 			if (this.drawn == ActCursor.Drawn.GetResource)
 			{
 				DorsaNia.Game.Main.Resource resource = this.game.Main.resourceManager.Resources[this.searchedObjID];
-				string text7 = string.Empty;
+				string hintText = string.Empty;
 				if (resource.Kind.type == 0)
 				{
-					text7 = "右クリックで魔力を回収します";
+					hintText = "右クリックで魔力を回収します";
 				}
 				if (resource.Kind.type == 1)
 				{
-					text7 = "右クリックで酒を回収します";
+					hintText = "右クリックで酒を回収します";
 				}
 				if (resource.Kind.type == 2)
 				{
-					text7 = "右クリックで信仰を回収します";
+					hintText = "右クリックで信仰を回収します";
 				}
-				int num11 = 0;
-				num11 = Math.Max(num11, font.GetTextLength(text7));
-				num = 2f + (float)num11 + 2f;
-				num2 = 2f + (font.FontSize + 2f) * 1f + 2f;
-				base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-				float x3 = vector2D.X + 2f;
-				float y3 = vector2D.Y + 2f;
-				this.DrawText(new umw.Vector2D(x3, y3), text7, umw.Color.LightGray);
+				int maxTextLength = 0;
+				maxTextLength = Math.Max(maxTextLength, font.GetTextLength(hintText));
+				boxWidth = 2f + maxTextLength + 2f;
+				boxHeight = 2f + (font.FontSize + 2f) * 1f + 2f;
+				base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+				float textX = boxPosition.X + 2f;
+				float textY = boxPosition.Y + 2f;
+				this.DrawText(new umw.Vector2D(textX, textY), hintText, umw.Color.LightGray);
 				return;
 			}
 			if (this.drawn == ActCursor.Drawn.None)
 			{
 				if (this.searchedObj == SelectedObjectType.Unit)
 				{
-					DorsaNia.Game.Main.Unit unit2 = this.game.Main.m_UnitManager.Units[this.searchedObjID];
-					string text8 = unit2.Kind.Name;
-					int num12 = 0;
-					int num13 = 0;
-					num12 = Math.Max(num12, this.GetTeamTextLength((int)unit2.pnum));
-					num13++;
-					num12 = Math.Max(num12, font.GetTextLength(text8));
-					num13++;
-					foreach (string text9 in unit2.Kind.Description)
+					DorsaNia.Game.Main.Unit unit = this.game.Main.m_UnitManager.Units[this.searchedObjID];
+					string name = unit.Kind.Name;
+					int maxTextLength = 0;
+					int lineCount = 0;
+					maxTextLength = Math.Max(maxTextLength, this.GetTeamTextLength(unit.pnum));
+					lineCount++;
+					maxTextLength = Math.Max(maxTextLength, font.GetTextLength(name));
+					lineCount++;
+					foreach (string line in unit.Kind.Description)
 					{
-						num12 = Math.Max(num12, font.GetTextLength(text9));
-						num13++;
+						maxTextLength = Math.Max(maxTextLength, font.GetTextLength(line));
+						lineCount++;
 					}
-					num = 2f + (float)num12 + 2f;
-					num2 = 2f + (font.FontSize + 2f) * (float)num13 + 2f;
-					base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-					float x4 = vector2D.X + 2f;
-					float num14 = vector2D.Y + 2f;
-					this.DrawText(new umw.Vector2D(x4, num14), text8, umw.Color.White);
-					foreach (string value in unit2.Kind.Description)
+					boxWidth = 2f + maxTextLength + 2f;
+					boxHeight = 2f + (font.FontSize + 2f) * lineCount + 2f;
+					base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+					float textX = boxPosition.X + 2f;
+					float textY = boxPosition.Y + 2f;
+					this.DrawText(new umw.Vector2D(textX, textY), name, umw.Color.White);
+					foreach (string line in unit.Kind.Description)
 					{
-						num14 += font.FontSize + 2f;
-						this.DrawText(new umw.Vector2D(x4, num14), value, umw.Color.LightGray);
+						textY += font.FontSize + 2f;
+						this.DrawText(new umw.Vector2D(textX, textY), line, umw.Color.LightGray);
 					}
-					num14 += font.FontSize + 2f;
-					this.DrawTeam(x4, num14, (int)unit2.pnum);
+					textY += font.FontSize + 2f;
+					this.DrawTeam(textX, textY, unit.pnum);
 				}
 				if (this.searchedObj == SelectedObjectType.Building)
 				{
-					DorsaNia.Game.Main.Building building2 = this.game.Main.m_BuildingManager.Buildings[this.searchedObjID];
-					string text10 = building2.Kind.Name;
-					int num15 = 0;
-					int num16 = 0;
-					num15 = Math.Max(num15, this.GetTeamTextLength((int)building2.pnum));
-					num16++;
-					num15 = Math.Max(num15, font.GetTextLength(text10));
-					num16++;
-					foreach (string text11 in building2.Kind.Description)
+					DorsaNia.Game.Main.Building building = this.game.Main.m_BuildingManager.Buildings[this.searchedObjID];
+					string name = building.Kind.Name;
+					int maxTextLength = 0;
+					int lineCount = 0;
+					maxTextLength = Math.Max(maxTextLength, this.GetTeamTextLength(building.pnum));
+					lineCount++;
+					maxTextLength = Math.Max(maxTextLength, font.GetTextLength(name));
+					lineCount++;
+					foreach (string line in building.Kind.Description)
 					{
-						num15 = Math.Max(num15, font.GetTextLength(text11));
-						num16++;
+						maxTextLength = Math.Max(maxTextLength, font.GetTextLength(line));
+						lineCount++;
 					}
-					num = 2f + (float)num15 + 2f;
-					num2 = 2f + (font.FontSize + 2f) * (float)num16 + 2f;
-					base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-					float x5 = vector2D.X + 2f;
-					float num14 = vector2D.Y + 2f;
-					this.DrawText(new umw.Vector2D(x5, num14), text10, umw.Color.White);
-					foreach (string value2 in building2.Kind.Description)
+					boxWidth = 2f + maxTextLength + 2f;
+					boxHeight = 2f + (font.FontSize + 2f) * lineCount + 2f;
+					base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+					float textX = boxPosition.X + 2f;
+					float textY = boxPosition.Y + 2f;
+					this.DrawText(new umw.Vector2D(textX, textY), name, umw.Color.White);
+					foreach (string line in building.Kind.Description)
 					{
-						num14 += font.FontSize + 2f;
-						this.DrawText(new umw.Vector2D(x5, num14), value2, umw.Color.LightGray);
+						textY += font.FontSize + 2f;
+						this.DrawText(new umw.Vector2D(textX, textY), line, umw.Color.LightGray);
 					}
-					num14 += font.FontSize + 2f;
-					this.DrawTeam(x5, num14, (int)building2.pnum);
+					textY += font.FontSize + 2f;
+					this.DrawTeam(textX, textY, building.pnum);
 				}
 				if (this.searchedObj == SelectedObjectType.Resource)
 				{
-					DorsaNia.Game.Main.Resource resource2 = this.game.Main.resourceManager.Resources[this.searchedObjID];
-					string name3 = resource2.Kind.Name;
-					string text12 = string.Empty;
-					if (resource2.Kind.type == 0)
+					DorsaNia.Game.Main.Resource resource = this.game.Main.resourceManager.Resources[this.searchedObjID];
+					string name = resource.Kind.Name;
+					string typeText = string.Empty;
+					if (resource.Kind.type == 0)
 					{
-						text12 = "魔力源";
+						typeText = "魔力源";
 					}
-					if (resource2.Kind.type == 1)
+					if (resource.Kind.type == 1)
 					{
-						text12 = "酒源";
+						typeText = "酒源";
 					}
-					if (resource2.Kind.type == 2)
+					if (resource.Kind.type == 2)
 					{
-						text12 = "信仰源";
+						typeText = "信仰源";
 					}
-					int num17 = 0;
-					num17 = Math.Max(num17, font.GetTextLength(name3));
-					num17 = Math.Max(num17, font.GetTextLength(text12));
-					num = 2f + (float)num17 + 2f;
-					num2 = 2f + (font.FontSize + 2f) * 2f + 2f;
-					base.DrawRectangle(vector2D, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, num, num2), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
-					float x6 = vector2D.X + 2f;
-					float num14 = vector2D.Y + 2f;
-					this.DrawText(new umw.Vector2D(x6, num14), name3, umw.Color.White);
-					num14 += font.FontSize + 2f;
-					this.DrawText(new umw.Vector2D(x6, num14), text12, umw.Color.LightGray);
+					int maxTextLength = 0;
+					maxTextLength = Math.Max(maxTextLength, font.GetTextLength(name));
+					maxTextLength = Math.Max(maxTextLength, font.GetTextLength(typeText));
+					boxWidth = 2f + maxTextLength + 2f;
+					boxHeight = 2f + (font.FontSize + 2f) * 2f + 2f;
+					base.DrawRectangle(boxPosition, umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0f, new umw.Vector2D(1f, 1f), new umw.RectF(0f, 0f, boxWidth, boxHeight), null, this.backColors, umw.AlphaBlend.Transparent, 2147483647);
+					float textX = boxPosition.X + 2f;
+					float textY = boxPosition.Y + 2f;
+					this.DrawText(new umw.Vector2D(textX, textY), name, umw.Color.White);
+					textY += font.FontSize + 2f;
+					this.DrawText(new umw.Vector2D(textX, textY), typeText, umw.Color.LightGray);
 				}
 			}
 		}
@@ -447,22 +445,22 @@ namespace DorsaNia.Game
 		private int GetTeamTextLength(int pnum)
 		{
 			string playerName = this.game.Main.Civilizations[pnum].PlayerName;
-			string text = "(チーム" + this.game.Main.Civilizations[pnum].team.ToString() + ")";
-			return CommonResource.Font.GetTextLength(playerName + text);
+			string teamText = "(チーム" + this.game.Main.Civilizations[pnum].team.ToString() + ")";
+			return CommonResource.Font.GetTextLength(playerName + teamText);
 		}
 
 		private void DrawTeam(float x, float y, int pnum)
 		{
 			string playerName = this.game.Main.Civilizations[pnum].PlayerName;
-			string text = "(チーム" + this.game.Main.Civilizations[pnum].team.ToString() + ")";
-			int textLength = CommonResource.Font.GetTextLength(playerName);
+			string teamText = "(チーム" + this.game.Main.Civilizations[pnum].team.ToString() + ")";
+			int playerNameLength = CommonResource.Font.GetTextLength(playerName);
 			this.DrawText(new umw.Vector2D(x, y), playerName, GameSetting.PlayerLightColors[pnum]);
 			if (DorsaNia.Game.Main.Utls.SameTeam(this.game.Main.DrawnUserNumber, pnum, this.game.Main.Civilizations))
 			{
-				this.DrawText(new umw.Vector2D(x + (float)textLength, y), text, umw.Color.White);
+				this.DrawText(new umw.Vector2D(x + playerNameLength, y), teamText, umw.Color.White);
 				return;
 			}
-			this.DrawText(new umw.Vector2D(x + (float)textLength, y), text, umw.Color.Red);
+			this.DrawText(new umw.Vector2D(x + playerNameLength, y), teamText, umw.Color.Red);
 		}
 
 		private void DrawText(umw.Vector2D pos, string text, umw.Color color)
