@@ -5,18 +5,16 @@ namespace DorsaNia.Game.Main {
 
     internal class Bars {
         internal Bars(ScnGame game) {
-            Actor2DSprite actor2DSprite = new Actor2DSprite {
+            Actor2DSprite sprite = new Actor2DSprite {
                 DrawingPriority = 0,
                 Texture = SystemData.BattleUIBase,
                 AlphaBlend = AlphaBlend.Transparent,
                 CenterPosition = CenterPosition.UpperLeft
             };
-            Actor2DSprite sprite2 = actor2DSprite;
-            global::System.Action<Actor2D> handler = delegate (Actor2D actor) {
+            sprite.Update += delegate (Actor2D actor) {
                 actor.IsShown = !game.IsRecording;
             };
-            sprite2.Update += handler;
-            game.SceneUI.AddActor(actor2DSprite);
+            game.SceneUI.AddActor(sprite);
         }
 
         public void Draw(int n, GameMain g, ScnUI scnUI) {
@@ -239,13 +237,13 @@ namespace DorsaNia.Game.Main {
                         row++;
                     }
                 }
-                int elapsed = g.Time / 30;
+                int elapsed = g.Time / GameSetting.FPS;
                 int elapsedHours = elapsed / 0xe10;
                 int elapsedMinutes = (elapsed / 60) % 60;
                 int elapsedSeconds = elapsed % 60;
                 scnUI.DrawText(new Vector2D(Core.DisplaySize.X - 670, Core.DisplaySize.Y - 5), new Vector2D(0f, 0f), CenterPosition.BottomLeft, "経過時間 : " + elapsedHours.ToString("0") + ":" + elapsedMinutes.ToString("00") + ":" + elapsedSeconds.ToString("00"), CommonResource.Font.FontSize, Color.White, CommonResource.Font, 10);
                 if ((g.LimitTime - g.Time) < 0x1fffffff) {
-                    int remaining = (g.LimitTime - g.Time) / 30;
+                    int remaining = (g.LimitTime - g.Time) / GameSetting.FPS;
                     int remainingHours = remaining / 0xe10;
                     int remainingMinutes = (remaining / 60) % 60;
                     int remainingSeconds = remaining % 60;
