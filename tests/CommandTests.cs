@@ -160,7 +160,7 @@ namespace Tests
 			return ((CivMessage[])all.GetValue(main.messageManager))[c.pnum];
 		}
 
-		// ---- job 15: selection and control groups
+		// ---- selection and control groups
 
 		[Fact]
 		public void SelectionGroupsAndJumpKeys()
@@ -226,7 +226,7 @@ namespace Tests
 			Assert.DoesNotContain(left, me.SUnit);
 		}
 
-		// ---- job 16: orders
+		// ---- orders
 
 		[Fact]
 		public void OrdersMoveAttackGatherBuildStationRallyStop()
@@ -286,7 +286,7 @@ namespace Tests
 			Assert.Equal(spot.X, Home(me).GatherX);
 		}
 
-		// ---- job 17: economy and technology
+		// ---- economy and technology
 
 		[Fact]
 		public void PlaceTrainResearchCancelDelete()
@@ -385,7 +385,7 @@ namespace Tests
 			Assert.Equal("攻撃されています。修理できません。", Notice(me));
 		}
 
-		// ---- job 18: flare, chat, taunts, cheat codes
+		// ---- flare, chat, taunts, cheat codes
 
 		[Fact]
 		public void FlareChatTauntsAndCheats()
@@ -419,7 +419,7 @@ namespace Tests
 			Assert.Equal(magic + 10000, me.RS[0]);
 		}
 
-		// ---- job 19: pause and surrender
+		// ---- pause and surrender
 
 		[Fact]
 		public void PauseAndSurrender()

@@ -87,7 +87,7 @@ namespace DorsaNia.Game.Main
         /// <summary>
         ///    -1: マップチップなし
         /// </summary>
-        private int fz(int x, int y)
+        private int GetChipFrame(int x, int y)
         {
             // 地図上いない
 			if (x >= this.map.MapSize || y >= this.map.MapSize ||

@@ -14,7 +14,7 @@ namespace DorsaNia.Game.Main
 
         /// <summary>
         /// 画面内のマップチップのポリゴンを作る。
-        /// fz の値が大きい隣のチップは、境目を mapTranslucentValues でぼかして重ねる。
+        /// GetChipFrame の値が大きい隣のチップは、境目を mapTranslucentValues でぼかして重ねる。
         /// </summary>
         private void DrawMap()
         {
@@ -26,7 +26,7 @@ namespace DorsaNia.Game.Main
             {
                 for (var x = 0; x < this.map.MapSize; x++)
                 {
-                    var v = fz(x, y);
+                    var v = GetChipFrame(x, y);
                     if (v < 0) continue;
 
                     // 画面外
@@ -40,7 +40,7 @@ namespace DorsaNia.Game.Main
 
                     for (var j = 0; j < 8; j++)
                     {
-                        around[j] = fz(x + aroundX[j], y + aroundY[j]);
+                        around[j] = GetChipFrame(x + aroundX[j], y + aroundY[j]);
                     }
 
                     // 値の小さい順に重ねる
@@ -70,7 +70,7 @@ namespace DorsaNia.Game.Main
         }
 
         /// <summary>
-        /// チップ (x, y) の rect の部分 (チップを 1x1 とした範囲) に fz の値 value の絵を置く。
+        /// チップ (x, y) の rect の部分 (チップを 1x1 とした範囲) に GetChipFrame の値 value の絵を置く。
         /// alphas は rect の左上・右上・左下・右下の不透明度 (null なら不透明)。
         /// </summary>
         private void AddPolygon(int x, int y, int value, RectF rect, Single[] alphas, int drawingPriority)

@@ -331,7 +331,7 @@ namespace DorsaNia.Game.Main
                 }
                 else if (name == "ChargeSeconds")
                 {
-                    this.spell.ChargeTimeMAX = int.Parse(value) * 30;
+                    this.spell.ChargeTimeMAX = int.Parse(value) * GameSetting.FPS;
                 }
                 else if (name == "AreaRadius")
                 {

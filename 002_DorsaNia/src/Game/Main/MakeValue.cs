@@ -36,7 +36,7 @@ namespace DorsaNia.Game.Main
 		public void SetMakingTime(float second)
 		{
 			if(second > 0)	{	
-				Speed = 100 / (second*30);	// 仮に 30FPS で計算し、 1F ごとに増やす値を決めている
+				Speed = 100 / (second*GameSetting.FPS);	// 仮に 30FPS で計算し、 1F ごとに増やす値を決めている
 			}
 			else		{	
 				Speed = 100;

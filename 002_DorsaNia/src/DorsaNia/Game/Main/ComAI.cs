@@ -128,7 +128,7 @@ namespace DorsaNia.Game.Main
                 {
                     AttackAgain--;
                 }
-                if (g.Time % (60*30) == 0)
+                if (g.Time % (60*GameSetting.FPS) == 0)
                 {
                     ReCal();
                 }
@@ -814,7 +814,7 @@ namespace DorsaNia.Game.Main
         #region ユーザーに提供するメソッド
         public float time
         {
-            get { return (float)g.Time / 30; }
+            get { return (float)g.Time / GameSetting.FPS; }
         }
         public int Age
         {

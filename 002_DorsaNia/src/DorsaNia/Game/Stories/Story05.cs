@@ -43,8 +43,8 @@ namespace DorsaNia.Game.Stories
             GC.Collect();
             yield break;
         }
-        private const int OneMinutes = 60 * 30;
-        private const int FiveMinutes = 60 * 30 * 5;
+        private const int OneMinutes = 60 * GameSetting.FPS;
+        private const int FiveMinutes = 60 * GameSetting.FPS * 5;
 
         protected override Story CreateInitializeStoryParamater()
         {

@@ -10,7 +10,7 @@ namespace DorsaNia.Game.Stories
 {
     class Story06 : ScnGameStory
     {
-        private const int OneMinutes = (60 * 30);
+        private const int OneMinutes = (60 * GameSetting.FPS);
         private const int FiveMinutes = (OneMinutes * 5);
         
         Texture 霊夢;

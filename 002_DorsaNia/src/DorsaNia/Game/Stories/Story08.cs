@@ -221,7 +221,7 @@ namespace DorsaNia.Game.Stories
             {
                 if (!isConversed)
                 {
-                    SetAim(string.Format("目的：あと{0}分生存", 10 - (int)time / 30 / 60));
+                    SetAim(string.Format("目的：あと{0}分生存", 10 - (int)time / GameSetting.FPS / 60));
                 }
                 if (Main.Civilizations[0].State != DorsaNia.Game.Main.Rule.State.Normal)
                 {

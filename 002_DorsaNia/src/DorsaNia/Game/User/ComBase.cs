@@ -41,7 +41,7 @@ namespace DorsaNia.Game.User
             int Speed = SystemData.cdata.ScrollSpeed;
             if (SystemData.cdata.IsScrollSpeedDependentsGameSpeed)
             {
-                Speed = (int)Math.Round(((double)Speed / Program.DefaultFPS) * 30);
+                Speed = (int)Math.Round(((double)Speed / Program.DefaultFPS) * GameSetting.FPS);
             }
 
             bool KeyUp = Keyborad.GetState(KeyCode.UpArrow) == KeyState.Down;
