@@ -294,10 +294,10 @@ namespace DorsaNia.Game.Main
                 XinAllScreen[i] = user[i].AllScreenX;
                 YinAllScreen[i] = user[i].AllScreenY;
 
-                float mm1 = 0;
-                float mmm2 = 0;
-                Utls.ScreenPostoMapPos(400 + XinAllScreen[i], 700 + YinAllScreen[i], out mm1, out mmm2);
-                XYinAllMap[i] = 8 * (float)Math.Floor((mm1 + mmm2) / 8);
+                float mapX = 0;
+                float mapY = 0;
+                Utls.ScreenPostoMapPos(400 + XinAllScreen[i], 700 + YinAllScreen[i], out mapX, out mapY);
+                XYinAllMap[i] = 8 * (float)Math.Floor((mapX + mapY) / 8);
             }
 
         }
@@ -403,22 +403,22 @@ namespace DorsaNia.Game.Main
 
         private void SetWinnerUsingPoints()
         {
-            int[] numArray = new int[this.TeamMax];
+            int[] teamScores = new int[this.TeamMax];
             foreach (Civilization civilization in this.Civilizations)
-                numArray[civilization.team - 1] += civilization.Score;
-            int num1 = -1;
-            int num2 = 0;
-            for (int index = 0; index < numArray.Length; ++index)
+                teamScores[civilization.team - 1] += civilization.Score;
+            int bestTeamIndex = -1;
+            int bestScore = 0;
+            for (int index = 0; index < teamScores.Length; ++index)
             {
-                if (numArray[index] > num2)
+                if (teamScores[index] > bestScore)
                 {
-                    num2 = numArray[index];
-                    num1 = index;
+                    bestScore = teamScores[index];
+                    bestTeamIndex = index;
                 }
             }
             foreach (Civilization civilization in this.Civilizations)
             {
-                if (civilization.team == num1 + 1)
+                if (civilization.team == bestTeamIndex + 1)
                     civilization.State = Rule.State.Win;
             }
         }
@@ -463,13 +463,13 @@ namespace DorsaNia.Game.Main
             }
             for (int index = 1; index <= this.TeamMax; ++index)
             {
-                int num = 0;
+                int othersAlive = 0;
                 foreach (Civilization civilization in this.Civilizations)
                 {
                     if (civilization != null && civilization.team != index && civilization.State == Rule.State.Normal)
-                        ++num;
+                        ++othersAlive;
                 }
-                if (num == 0)
+                if (othersAlive == 0)
                 {
                     this.isGameOver = true;
                     winner = index;
@@ -566,7 +566,7 @@ namespace DorsaNia.Game.Main
 
         public void Move(int n, float TX, float TY, bool reset_relay)
         {
-            int num = 0;
+            int unitCount = 0;
             uint relayGroupID = this.m_UnitManager.CreateNewArrayID();
             foreach (Unit target in this.Civilizations[n].SUnit.Where(a =>
             {
@@ -575,15 +575,15 @@ namespace DorsaNia.Game.Main
                 return false;
             }))
             {
-                target.GetPathTime = 140 - num;
-                ++num;
+                target.GetPathTime = 140 - unitCount;
+                ++unitCount;
             }
             this.ResetTargetMarker(n);
             this.Civilizations[n].gather.enable = true;
             this.Civilizations[n].gather.PositionX = TX;
             this.Civilizations[n].gather.PositionY = TY;
             this.Civilizations[n].ClickTime = 0;
-            this.Calculator.UnitArray(this.Civilizations[n].SUnit, num, TX, TY, reset_relay, relayGroupID);
+            this.Calculator.UnitArray(this.Civilizations[n].SUnit, unitCount, TX, TY, reset_relay, relayGroupID);
             if (n != this.DrawnUserNumber)
                 return;
             CommonResource.StaticSounds.GetSound("PointPosition").Play(false);
@@ -735,7 +735,7 @@ namespace DorsaNia.Game.Main
         {
             if (GameSelectModel.Cheat == 1)
             {
-                bool flag = true;
+                bool isCheat = true;
                 if (message.Message == "the world")
                     GameSetting.WorkSpeed = 1;
                 else if (message.Message == "luna clock")
@@ -773,8 +773,8 @@ namespace DorsaNia.Game.Main
                     }
                 }
                 else
-                    flag = false;
-                if (flag)
+                    isCheat = false;
+                if (isCheat)
                 {
                     this.G.Main.messageManager.AddMessage(civNum, this.Civilizations[civNum].PlayerNameAndTeam + " : " + message.Message, 0, true, message.Message);
                     return;
@@ -1076,8 +1076,8 @@ namespace DorsaNia.Game.Main
                                     unit.ClearOrder();
                             }
                         }
-                        int num = civilization.SNewBuilding.NewWallCount();
-                        for (int index2 = 0; index2 < num; ++index2)
+                        int wallCount = civilization.SNewBuilding.NewWallCount();
+                        for (int index2 = 0; index2 < wallCount; ++index2)
                         {
                             if (civilization.SNewBuilding.NewWallBuild(message.PositionX, message.PositionY, this.map.MapSize, this.map, n, index2, false) && Utls.isCostEnough(this.Civilizations[n].RS, this.Civilizations[n].SNewBuilding.mv.Cost))
                             {
@@ -1313,25 +1313,25 @@ namespace DorsaNia.Game.Main
                     }
                     else
                     {
-                        float num1 = message.PositionX;
-                        float num2 = message.PositionY;
-                        if (num1 < 0.0)
-                            num1 = 0.0f;
-                        if (num2 < 0.0)
-                            num2 = 0.0f;
-                        if (num1 > (double)this.map.MapSize * 32.0)
-                            num1 = (float)this.map.MapSize * 32f;
-                        if (num2 > (double)this.map.MapSize * 32.0)
-                            num2 = (float)this.map.MapSize * 32f;
+                        float gatherX = message.PositionX;
+                        float gatherY = message.PositionY;
+                        if (gatherX < 0.0)
+                            gatherX = 0.0f;
+                        if (gatherY < 0.0)
+                            gatherY = 0.0f;
+                        if (gatherX > (double)this.map.MapSize * 32.0)
+                            gatherX = (float)this.map.MapSize * 32f;
+                        if (gatherY > (double)this.map.MapSize * 32.0)
+                            gatherY = (float)this.map.MapSize * 32f;
                         foreach (Building building in this.Civilizations[n].SelectedBuildings)
                         {
                             if (building != null && building.Alives() && building.pnum == n)
                             {
                                 this.GatherReset(n, building);
-                                building.GatherX = num1;
-                                building.GatherY = num2;
+                                building.GatherX = gatherX;
+                                building.GatherY = gatherY;
                                 building.GatherPoint = true;
-                                Utls.GetUnitSpaceNum(building, num1, num2, 7f);
+                                Utls.GetUnitSpaceNum(building, gatherX, gatherY, 7f);
                             }
                         }
                     }
