@@ -56,7 +56,7 @@ namespace NetMatchingClient
         private int fetchDelayCount { get; set; }
         private int keepaliveCount { get; set; }
 
-        private string packString_D2(string str, int bytes)
+        internal static string packString_D2(string str, int bytes)
         {
             byte[] utf8Bytes = utf8Encoding.GetBytes(str);
             int len = (utf8Bytes.Length > bytes ? bytes : utf8Bytes.Length);
@@ -149,10 +149,10 @@ namespace NetMatchingClient
             string rand_b64 = core.GetRand_b64(33/* 264/8 bit */);
 
             string pstr = rand_b64;
-            pstr += this.packString_D2(core.getNick(), 32);
+            pstr += packString_D2(core.getNick(), 32);
             pstr += core.getHash_b64();
             pstr += port.ToString("D5");
-            pstr += this.packString_D2(core.version, 32);
+            pstr += packString_D2(core.version, 32);
             pstr += ((int)Match.Instance.gameType).ToString("x1"); // 1文字16進数.
 
             // Crypto.

@@ -100,14 +100,6 @@ namespace NetMatchingClient
             gameType = GameType.IP_CONNECT;
         }
 
-        string packString_D2(string str, int bytes)
-        {
-            Byte[] ba = utf8Encoding.GetBytes(str);
-            int len = (ba.Length > bytes) ? bytes : ba.Length;
-            while (len > 0 && len < ba.Length && (ba[len] & 0xC0) == 0x80) len--;
-            return len.ToString("D2") + utf8Encoding.GetString(ba, 0, len);
-        }
-
         public int getPlayerUidCount()
         {
             int n = 0;
@@ -127,10 +119,10 @@ namespace NetMatchingClient
                 return "ERROR: connect failed.\n";
 
             string message = core.GetRand_b64(33);
-            message += packString_D2(core.getNick(), 32);
+            message += AutoMatching.packString_D2(core.getNick(), 32);
             message += core.getHash_b64();
             message += wait_port.ToString("D5");
-            message += packString_D2(core.version, 32);
+            message += AutoMatching.packString_D2(core.version, 32);
             Int64 stime = Core.GetUinxTime(DateTime.UtcNow);
             message += stime.ToString("x16");
             int intGameType = (int)gameType;
@@ -180,10 +172,10 @@ namespace NetMatchingClient
 
             string message = core.GetRand_b64(33);
             message += match_id.ToString("x8");
-            message += packString_D2(core.getNick(), 32);
+            message += AutoMatching.packString_D2(core.getNick(), 32);
             message += core.getHash_b64();
             message += wait_port.ToString("D5");
-            message += packString_D2(core.version, 32);
+            message += AutoMatching.packString_D2(core.version, 32);
 
             string encodedStr = string.Empty;
             try
@@ -222,10 +214,10 @@ namespace NetMatchingClient
 
             string message = core.GetRand_b64(33);
             message += match_id.ToString("x8");
-            message += packString_D2(core.getNick(), 32);
+            message += AutoMatching.packString_D2(core.getNick(), 32);
             message += core.getHash_b64();
             message += wait_port.ToString("D5");
-            message += packString_D2(core.version, 32);
+            message += AutoMatching.packString_D2(core.version, 32);
 
             string encodedStr = string.Empty;
             try
@@ -267,10 +259,10 @@ namespace NetMatchingClient
 
             string message = core.GetRand_b64(33);
             message += match_id.ToString("x8");
-            message += packString_D2(core.getNick(), 32);
+            message += AutoMatching.packString_D2(core.getNick(), 32);
             message += core.getHash_b64();
             message += wait_port.ToString("D5");
-            message += packString_D2(core.version, 32);
+            message += AutoMatching.packString_D2(core.version, 32);
             message += mapType.ToString("D2");
             message += mapSize.ToString("D2");
             message += playerNum.ToString("D1");
@@ -328,7 +320,7 @@ namespace NetMatchingClient
             string message = core.GetRand_b64(33);
             message += match_id.ToString("x8");
             message += wait_port.ToString("D5");
-            message += packString_D2(core.version, 32);
+            message += AutoMatching.packString_D2(core.version, 32);
             message += winner_team.ToString("D1");
             message += playerNum.ToString("D1");
 
@@ -415,10 +407,10 @@ namespace NetMatchingClient
             else
             {
                 string message = core.GetRand_b64(33);
-                message += packString_D2(core.getNick(), 32);
+                message += AutoMatching.packString_D2(core.getNick(), 32);
                 message += core.getHash_b64();
                 message += team_id.ToString("D1");
-                message += packString_D2(civName, 32);
+                message += AutoMatching.packString_D2(civName, 32);
 
                 string encodedUid = core.RsaEncrypt_b64(System.Text.Encoding.UTF8.GetBytes(message));
                 return encodedUid;
